@@ -1,0 +1,8 @@
+namespace fenveVan
+{
+    public enum CurrentLayout
+    {
+        list,
+        grid
+    }
+}

@@ -1,0 +1,7 @@
+namespace fenveVan.Models
+{
+    public class ProductIdModel
+    {
+        public string productId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace fenveVan.Models
+{
+    public class RegisterActionModel
+    {
+        public RegisterActionModel() {
+            register = new RegisterModel();
+        }
+        public RegisterModel register { get; set; } 
+    }
+
+}

@@ -1,0 +1,40 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+using System.Collections.Generic;
+
+namespace fenveVan.Models
+{
+    public class SearchModel
+    {
+        public SearchModel() {
+            CategoryIds = new List<int>();
+            FilteredSpecIds = new List<int>();
+            OrderBy = ProductSortingEnum.Position;
+            Category = "#Collection(Int32)";
+            FSI = "#Collection(Int32)";
+            OB = "#Nop.Core.Domain.Catalog.ProductSortingEnum";
+            odata = "#Nop.Plugin.Misc.Mobile.Models.SearchModel";
+        }
+        public int PageIndex { get; set; }
+        public int PageSize { get; set; }
+        [JsonProperty("CategoryIds@odata.type")]  
+        public string Category { get; set; }
+        public IList<int> CategoryIds { get; set; }
+        [JsonProperty("FilteredSpecIds@odata.type")]  
+        public string FSI { get; set; }
+        public IList<int> FilteredSpecIds { get; set; }
+        public int ManufacturerId { get; set; }
+        public bool MarkedAsNewOnly { get; set; }
+        public bool? FeaturedProducts { get; set; }
+        public int ProductTagId { get; set; }
+        public string Keywords { get; set; }
+        public bool SearchDescriptions { get; set; }
+        [JsonProperty("OrderBy@odata.type")]  
+        public string OB { get; set; }
+        [JsonConverter(typeof(StringEnumConverter))]
+        public ProductSortingEnum OrderBy { get; set; }
+        [JsonProperty("@odata.type")]
+        public string odata { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace fenveVan.Models
+{
+    public class SetCurrencyModel
+    {
+        public string currencyid { get; set; }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace fenveVan.Models
+{
+    public class SetLanguageModel
+    {
+        public string langid { get; set; }
+    }
+}

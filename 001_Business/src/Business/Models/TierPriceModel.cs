@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace fenveVan.Models
+{
+    public class TierPriceModel
+    {
+        public string Price { get; set; }
+        public int Quantity { get; set; }
+        IList<KeyValuePair<string, StringValues>> Form { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace fenveVan.Models
+{
+    public class TokenModel
+    {
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace fenveVan{
+	public class ErrorRoot
+	{
+		public string odatacontext { get; set; }
+		public string value { get; set; }
+	}
+}

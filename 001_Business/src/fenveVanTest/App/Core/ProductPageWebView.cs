@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace fenveVan
+{
+    /// <summary>
+    /// Class used to show Product Description in WebView.
+    /// </summary>
+    public class ProductPageWebView : WebView
+    {
+        public ProductPageWebView()
+        { 
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Net;
+using Android.Content;
+using Android.Webkit;
+using fenveVan.Models;
+using fenveVan.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using WebView = Android.Webkit.WebView;
+
+namespace fenveVan.Droid.CustomRenderers
+{
+    public class NewsPageWebViewRenderer : WebViewRenderer
+    {
+        public NewsPageWebViewRenderer(Context context) : base(context)
+        {
+        }
+        static NewsPageWebView _xwebView;
+        WebView _webView;
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
+        {
+            base.OnElementChanged(e);
+            _xwebView = e.NewElement as NewsPageWebView;
+            _webView = Control as WebView;
+            if (e.OldElement == null)
+            {
+                _webView.SetWebViewClient(new ExtendedWebViewClient());
+            }
+        }
+
+        private class ExtendedWebViewClient : WebViewClient
+        {
+
+            public override void OnPageFinished(WebView view, string url)
+            {
+                if (_xwebView != null)
+                {
+                    try
+                    {
+                        _xwebView.HeightRequest = view.ContentHeight;
+                    }
+                    catch (Exception)
+                    {
+                        // ignored
+                    }
+                }
+                base.OnPageFinished(view, url);
+            }
+
+            public override bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request)
+            {
+                var url = request.Url.ToString();
+
+                if (url.Contains("myNavigation") == false)
+                {
+                    view.LoadUrl(url);
+                }
+                else
+                {
+                    try
+                    {
+                        // navigate between pages
+                        var split = url.Split(';');
+                        var type = split[1];
+
+                        switch (type)
+                        {
+                            case "Product":
+                                HomePage.page.Navigation.PushAsync(new ProductPage
+                                    (new ProductOverviewMobileModel
+                                    { Name = WebUtility.UrlDecode(split[3]), Id = Int32.Parse(split[2]) }));
+                                break;
+
+                            case "ProductList":
+                                int id = 0;
+                                Int32.TryParse(split[2], out id);
+                                HomePage.page.Navigation.PushAsync(new ProductsPage(
+                                    new Category() { Name = WebUtility.UrlDecode(split[3]), Id = id }));
+                                break;
+
+                            case "Category":
+                                int catId = 0;
+                                Int32.TryParse(split[2], out catId);
+
+                                HomePage.page.Navigation.PushAsync(
+                                    new CategoriesPage(WebUtility.UrlDecode(split[3]), catId));
+                                break;
+
+                            case "Manufacturer":
+                                HomePage.page.Navigation.PushAsync(new ProductsPage
+                                    (new Category() { Name = WebUtility.UrlDecode(split[3]) },
+                                    20, 0, "", Int32.Parse(split[2])));
+                                break;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // ignored
+                    }
+                }
+                return true;
+            }
+        }
+    }
+}
