@@ -5,7 +5,7 @@ using System.Linq;
 using Xamarin.Forms;
 
 using fenveVan.Models;
-using fenveVan.Models.ShoppingCartModel;
+using static fenveVan.Models.ShoppingCartModel;
 
 using FFImageLoading.Forms;
 using Rg.Plugins.Popup.Extensions;

@@ -10,7 +10,7 @@ namespace fenveVan
 {
     public static class RestClientService
     {
-        public static string Token = WebApiServices.Token;
+        public static string Token { get => WebApiServices.Token; set => WebApiServices.Token = value; }
 
         public static string urlLogin = $"/mobileapp/MobileCustomer/Customer.Login";
         public static string urlChangePassword = $"mobileapp/MobileCustomer/Default.ChangePassword";

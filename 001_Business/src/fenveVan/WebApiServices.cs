@@ -811,8 +811,8 @@ namespace fenveVan
                         var jsonString = JsonConvert.SerializeObject(resguid);
                         strings.SaveResourceStringsToTxt(jsonString);
                     }
-                });
-                var rewardPointsEnabled = true;
+                }).Wait();
+                var rewardPointsEnabled = getRewardPointsEnabled();
                 Device.BeginInvokeOnMainThread(() => {
                     if (IniProperties.homePage != null)
                     {

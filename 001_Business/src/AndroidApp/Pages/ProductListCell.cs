@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using fenveVan.Pages.POPUPs;
 
 namespace fenveVan.Pages
 {

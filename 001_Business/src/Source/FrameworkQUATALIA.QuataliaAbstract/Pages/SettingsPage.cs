@@ -93,11 +93,11 @@ namespace fenveVan.Pages
         private void CurrencyPicker_SelectedIndexChanged(object sender, EventArgs e, string curId)
         {
             WebApiServices.setCurrency(curId);
-            if (Device.Idiom == TargetIdiom.Tablet)
+            if (Device.Idiom == TargetIdiom.Phone)
             {
                 WebApiServices.getHomePageProductsC(HomePage.homePageProductsCarousel);
             }
-            else if (Device.Idiom == TargetIdiom.Phone)
+            else if (Device.Idiom == TargetIdiom.Tablet)
             {
                 WebApiServices.getHomePageProductsL(HomePage.homePageProductsListView);
             }
@@ -107,13 +107,13 @@ namespace fenveVan.Pages
             WebApiServices.setLanguage(langId);
             WebApiServices.getResourceStrings();
             Title = strings.get("xamarin.settings");
-            if (Device.Idiom == TargetIdiom.Tablet)
+            if (Device.Idiom == TargetIdiom.Phone)
             {
                 WebApiServices.getHomePageProductsC(HomePage.homePageProductsCarousel);
                 WebApiServices.getHomePageCategoriesC(HomePage.homePageCategoriesCarousel);
                 WebApiServices.getHomePageManufacturersC(HomePage.homePageManufacturersCarousel);
             }
-            else if (Device.Idiom == TargetIdiom.Phone)
+            else if (Device.Idiom == TargetIdiom.Tablet)
             {
                 WebApiServices.getHomePageProductsL(HomePage.homePageProductsListView);
                 WebApiServices.getHomePageCategoriesL(HomePage.homePageCategoriesListView);

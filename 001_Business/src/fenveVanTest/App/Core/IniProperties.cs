@@ -51,6 +51,9 @@ namespace fenveVan
         // OAuth facebook app id. Make sure Redirect URI in Facebook app is set as https://www.facebook.com/connect/login_success.html
         public static string FacebookAppId { get; set; } = "YOUR_FACEBOOK_APP_ID";
 
+        // Facebook Graph API address, used to read the profile of the signed in Facebook user
+        public static string FacebookGraphUrl { get; set; } = "https://graph.facebook.com";
+
         // Current used version in app
         public static string CurrentVersion { get; set; } = "4.20";
 

@@ -8,6 +8,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WebView = Android.Webkit.WebView;
 
+[assembly: ExportRenderer(typeof(fenveVan.NewsPageWebView), typeof(fenveVan.Droid.CustomRenderers.NewsPageWebViewRenderer))]
+
 namespace fenveVan.Droid.CustomRenderers
 {
     public class NewsPageWebViewRenderer : WebViewRenderer
@@ -75,7 +77,7 @@ namespace fenveVan.Droid.CustomRenderers
                                 int id = 0;
                                 Int32.TryParse(split[2], out id);
                                 HomePage.page.Navigation.PushAsync(new ProductsPage(
-                                    new Category() { Name = WebUtility.UrlDecode(split[3]), Id = id }));
+                                    new Category() { Name = WebUtility.UrlDecode(split[3]), Id = id }, 20, 0));
                                 break;
 
                             case "Category":

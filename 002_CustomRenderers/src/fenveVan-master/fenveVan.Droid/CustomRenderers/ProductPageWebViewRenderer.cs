@@ -9,10 +9,11 @@ using Android.Widget;
 using fenveVan.Droid.CustomRenderers;
 using fenveVan.Models;
 using fenveVan.Pages;
-using fenveVan.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WebView = Android.Webkit.WebView;
+
+[assembly: ExportRenderer(typeof(fenveVan.ProductPageWebView), typeof(fenveVan.Droid.CustomRenderers.ProductPageWebViewRenderer))]
 
 namespace fenveVan.Droid.CustomRenderers
 {
@@ -81,7 +82,7 @@ namespace fenveVan.Droid.CustomRenderers
                                 int id = 0;
                                 Int32.TryParse(split[2], out id);
                                 HomePage.page.Navigation.PushAsync(new ProductsPage(
-                                    new Category() { Name = WebUtility.UrlDecode(split[3]), Id = id }));
+                                    new Category() { Name = WebUtility.UrlDecode(split[3]), Id = id }, 20, 0));
                                 break;
 
                             case "Category":

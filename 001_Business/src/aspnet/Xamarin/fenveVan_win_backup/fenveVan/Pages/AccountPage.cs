@@ -171,6 +171,7 @@ namespace fenveVan.Pages
                         VerticalOptions = LayoutOptions.EndAndExpand,
                         Margin = 5
                     };
+                    logoutBtn.OnLogout += LogoutButton_Clicked;
 
                     layout.Children.Add(logoutBtn);
                 }

@@ -1,0 +1,7 @@
+namespace fenveVan.Models
+{
+    public class BaseNopEntityModel
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace fenveVan.Models
+{
+    public class PictureModel
+    {
+        public string ImageUrl { get; set; }
+        public string FullSizeImageUrl { get; set; }
+        public string Title { get; set; }
+        public string AlternateText { get; set; }
+    }
+}

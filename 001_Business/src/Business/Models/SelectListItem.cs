@@ -1,0 +1,9 @@
+namespace fenveVan.Models
+{
+    public class SelectListItem
+    {
+        public string Text { get; set; }
+        public string Value { get; set; }
+        public bool Selected { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+using Android.App;
+using Android.OS;
+using Xamarin.Forms.Platform.Android;
+
+namespace fenveVan.Droid
+{
+    [Activity(Label = "fenveVan", MainLauncher = true)]
+    public class MainActivity : FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+
+            var metrics = Resources.DisplayMetrics;
+            IniProperties.screenWidth = (int)(metrics.WidthPixels / metrics.Density);
+            IniProperties.screenHeigth = (int)(metrics.HeightPixels / metrics.Density);
+
+            LoadApplication(new App());
+        }
+    }
+}
