@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms (4.x), written from the app's calls; not the original library.
-// A page's Navigation is that of the nearest NavigationPage above it (looked up at each call);
+// A page's Navigation is that of the nearest NavigationPage above it (looked up at each call, kept after a pop);
 // the modal stack belongs to the Application. Tasks complete at once.
 using System;
 using System.Collections.Generic;
@@ -29,16 +29,18 @@ namespace Xamarin.Forms
     {
         static readonly List<Page> s_noAppModals = new List<Page>();
         readonly Element _owner;
+        NavigationPage _last;
 
         public NavigationProxy(Element owner) { _owner = owner; }
 
+        // a page popped off a NavigationPage keeps its navigation, as on the device
         NavigationPage NavPage
         {
             get
             {
                 for (var e = _owner; e != null; e = e.Parent)
-                    if (e is NavigationPage np) return np;
-                return null;
+                    if (e is NavigationPage np) return _last = np;
+                return _last;
             }
         }
 

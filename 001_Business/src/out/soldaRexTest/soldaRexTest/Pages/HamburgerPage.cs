@@ -147,6 +147,7 @@ namespace fenveVan.Pages
             rewardPointsTapGestureRecognizer.Tapped += RewardPointsTapped;
             rewardPointsStack.GestureRecognizers.Add(rewardPointsTapGestureRecognizer);
             wrapper.Children.Add(rewardPointsStack);
+            rewardPointsStack.IsVisible = WebApiServices.getRewardPointsEnabled();
 
             StackLayout changePasswordStack = new StackLayout();
             changePasswordLabel = new Label

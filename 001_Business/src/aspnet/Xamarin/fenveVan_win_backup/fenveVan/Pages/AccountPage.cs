@@ -206,6 +206,7 @@ namespace fenveVan.Pages
             }
 
             HamburgerPage.loginButton.IsVisible = true;
+            HamburgerPage.usernameLabel.Text = strings.get("xamarin.guest");
 
             Toast.ShowInfo(strings.get("xamarin.loggedout"));
 
