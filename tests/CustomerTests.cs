@@ -227,7 +227,7 @@ namespace fenveVan.Tests
         }
 
         [Fact]
-        public void Account_edits_show_the_store_errors()
+        public void Account_edits_refuse_wrong_or_missing_values()
         {
             Launch();
             LogIn();
@@ -245,8 +245,7 @@ namespace fenveVan.Tests
             var edit = Top;
             Type(edit, "xamarin.firstname", "Jo");
             Button(edit, Text("xamarin.save")).SendClicked();
-            Assert.Contains("Last name is required.", LastDialog.Message);
-            Assert.Contains("Country is required.", LastDialog.Message);
+            Assert.Equal(Text("xamarin.pleasefillallfields"), LastDialog.Message);
             Assert.Same(edit, Top);
             Assert.Single(Store.Customers.Single(c => c.Id == 1).Addresses);
         }

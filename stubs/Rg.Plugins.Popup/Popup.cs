@@ -22,8 +22,6 @@ namespace Rg.Plugins.Popup.Contracts
         IReadOnlyList<PopupPage> PopupStack { get; }
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task PopAllAsync(bool animate = true);
-        Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
 
@@ -52,17 +50,11 @@ namespace Rg.Plugins.Popup.Services
             }
 
             public Task PopAsync(bool animate = true)
-                => stack.Count == 0 ? Task.FromException(new IndexOutOfRangeException("No Page in PopupStack")) : RemovePageAsync(stack.Last(), animate);
-
-            public async Task PopAllAsync(bool animate = true)
             {
-                foreach (var page in stack.ToList()) await RemovePageAsync(page, animate);
-            }
-
-            public Task RemovePageAsync(PopupPage page, bool animate = true)
-            {
-                if (!stack.Remove(page))
-                    return Task.FromException(new InvalidOperationException("The page has not been pushed yet or has been removed already"));
+                if (stack.Count == 0)
+                    return Task.FromException(new IndexOutOfRangeException("No Page in PopupStack"));
+                var page = stack.Last();
+                stack.Remove(page);
                 page.SendDisappearing();
                 return Task.CompletedTask;
             }
@@ -82,9 +74,5 @@ namespace Rg.Plugins.Popup.Extensions
         }
 
         public static Task PopPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.Instance.PopAsync(animate);
-
-        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.Instance.PopAllAsync(animate);
-
-        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.Instance.RemovePageAsync(page, animate);
     }
 }

@@ -77,14 +77,6 @@ namespace Xamarin.Forms
         public int SelectedItemIndex { get; }
     }
 
-    public class ItemTappedEventArgs : EventArgs
-    {
-        public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-        public object Group { get; }
-        public object Item { get; }
-        public int ItemIndex { get; }
-    }
-
     public sealed class ItemVisibilityEventArgs : EventArgs
     {
         public ItemVisibilityEventArgs(object item, int itemIndex) { Item = item; ItemIndex = itemIndex; }
@@ -117,12 +109,10 @@ namespace Xamarin.Forms
         public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
         public int RowHeight { get; set; } = -1;
         public bool HasUnevenRows { get; set; }
-        public object Header { get; set; }
         public object Footer { get; set; }
         public SeparatorVisibility SeparatorVisibility { get; set; }
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-        public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
         public event EventHandler Refreshing;
 
@@ -160,12 +150,7 @@ namespace Xamarin.Forms
             return cell;
         }
 
-        // input handles: the user taps a row, a row scrolls into view, the user pulls to refresh
-        public void SendItemTapped(object item)
-        {
-            SelectedItem = item;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, IndexOf(item)));
-        }
+        // input handles: a row scrolls into view, the user pulls to refresh
 
         public void SendItemAppearing(object item) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item, IndexOf(item)));
 

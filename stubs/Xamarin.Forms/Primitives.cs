@@ -36,7 +36,6 @@ namespace Xamarin.Forms
         public double G { get; }
         public double B { get; }
         public double A { get; }
-        public bool IsDefault => _isDefault;
 
         public static Color Default => new Color(true);
         public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
@@ -80,8 +79,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);

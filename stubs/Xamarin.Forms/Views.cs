@@ -212,12 +212,6 @@ namespace Xamarin.Forms
         public string Url { get; }
     }
 
-    public class WebNavigatingEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(navigationEvent, source, url) { }
-        public bool Cancel { get; set; }
-    }
-
     public class WebNavigatedEventArgs : WebNavigationEventArgs
     {
         public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(navigationEvent, source, url) { Result = result; }
@@ -229,11 +223,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView));
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public CookieContainer Cookies { get; set; }
-        public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;
 
-        // input handles: the page (the store's site) starts / finishes loading a URL
-        public void SendNavigating(WebNavigatingEventArgs args) => Navigating?.Invoke(this, args);
+        // input handle: the page (the store's site) finishes loading a URL
         public void SendNavigated(WebNavigatedEventArgs args) => Navigated?.Invoke(this, args);
     }
 }

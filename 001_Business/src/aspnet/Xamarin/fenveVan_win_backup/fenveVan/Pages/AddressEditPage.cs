@@ -28,6 +28,7 @@ namespace fenveVan.Pages
         Entry zipPostalCodeEntry;
         Entry phoneEntry;
         Entry faxEntry;
+        List<Entry> requiredEntries = new List<Entry>();
 
         #endregion
 
@@ -120,12 +121,19 @@ namespace fenveVan.Pages
             };
             if (Device.RuntimePlatform == "iOS")
                 entry.HeightRequest = 35;
+            if (required)
+                requiredEntries.Add(entry);
             layout.Children.Add(entry);
             return entry;
         }
 
         async void Save_Clicked(object sender, EventArgs e)
         {
+            if (requiredEntries.Any(x => string.IsNullOrEmpty(x.Text)) || countryPicker != null && countryPicker.SelectedItem == null)
+            {
+                await DisplayAlert("", strings.get("xamarin.pleasefillallfields"), strings.get("xamarin.ok"));
+                return;
+            }
             AddAddressModel model = new AddAddressModel();
             AddressModel newAddress = model.address.Address;
 
@@ -144,18 +152,10 @@ namespace fenveVan.Pages
             newAddress.PhoneNumber = phoneEntry?.Text;
             newAddress.FaxNumber = faxEntry?.Text;
 
-            try
-            {
-                if (edit)
-                    RestClientService.editCustomerAddress(model);
-                else
-                    RestClientService.AddAddress(model);
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("", strings.get("xamarin.pleasecorrectfollowingmistakes") + ":\n" + ex.Message, strings.get("xamarin.ok"));
-                return;
-            }
+            if (edit)
+                WebApiServices.editAddress(model);
+            else
+                WebApiServices.addAddress(model);
 
             AccountPage.shouldReload = true;
             tcs.SetResult(true);
