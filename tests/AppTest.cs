@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using Acr.UserDialogs;
 using Android.App;
+using FFImageLoading.Forms;
 using fenveVan;
 using fenveVan.Droid;
 using fenveVan.Pages;
@@ -157,6 +158,19 @@ namespace fenveVan.Tests
             (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
 
         protected static DialogRequest LastDialog => Dialogs.Shown.Last();
+
+        protected static string File(ImageSource s) => (s as FileImageSource)?.File;
+        protected static CachedImage Icon(Element root, string file) => Find<CachedImage>(root, i => File(i.Source) == file);
+
+        // The menu's Login entry with the seed's customer.
+        protected static void LogIn(string password = "secret1")
+        {
+            Tap(HamburgerPage.loginLabel);
+            var page = (LoginPage)Top;
+            Find<Entry>(page, e => e.Placeholder == Text("xamarin.email")).Text = "john@shop.example";
+            Find<Entry>(page, e => e.Placeholder == Text("xamarin.password")).Text = password;
+            Button(page, Text("xamarin.login")).SendClicked();
+        }
 
         protected static string Text(string key) => strings.get(key);
     }

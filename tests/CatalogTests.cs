@@ -14,8 +14,6 @@ namespace fenveVan.Tests
     public class CatalogTests : AppTest
     {
         static ListView List(Element p) => Find<ListView>(p);
-        static string File(ImageSource s) => (s as FileImageSource)?.File;
-        static CachedImage Icon(Element root, string file) => Find<CachedImage>(root, i => File(i.Source) == file);
         static List<string> Names(ProductsPage p) => All(p).OfType<ListView>().SelectMany(l => (IEnumerable<ProductOverviewMobileModel>)l.ItemsSource).Select(x => x.Name).ToList();
         static bool Has(Element root, string text) => All(root).OfType<Label>().Any(l => l.Text == text);
 

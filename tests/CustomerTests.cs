@@ -21,13 +21,6 @@ namespace fenveVan.Tests
             for (var i = 0; i < keysAndTexts.Length; i += 2) Entry(root, keysAndTexts[i]).Text = keysAndTexts[i + 1];
         }
 
-        static void LogIn(string password = "secret1")
-        {
-            Tap(HamburgerPage.loginLabel);
-            Type(Assert.IsType<LoginPage>(Top), "xamarin.email", "john@shop.example", "xamarin.password", password);
-            Button(Top, Text("xamarin.login")).SendClicked();
-        }
-
         static void OpenRegister()
         {
             Tap(HamburgerPage.loginLabel);

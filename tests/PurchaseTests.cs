@@ -22,8 +22,7 @@ namespace fenveVan.Tests
     {
         Store.Customer Me => Store.CustomerByToken(WebApiServices.Token);
 
-        static CachedImage Img(Element root, string file) => Find<CachedImage>(root, i => (i.Source as FileImageSource)?.File == file);
-        static string Icon(ToolbarItem t) => ((FileImageSource)t.IconImageSource).File;
+        static string Icon(ToolbarItem t) => File(t.IconImageSource);
         static T Named<T>(IEnumerable items, Func<T, string> name, string value) => items.Cast<T>().First(x => name(x) == value);
 
         // Home tab: the featured product's carousel page tapped.
@@ -60,16 +59,6 @@ namespace fenveVan.Tests
             return (ProductPage)Top;
         }
 
-        static void LogIn()
-        {
-            Tap(HamburgerPage.loginButton);
-            var page = (LoginPage)Top;
-            Find<Entry>(page, e => e.Placeholder == Text("xamarin.email")).Text = "john@shop.example";
-            Find<Entry>(page, e => e.Placeholder == Text("xamarin.password")).Text = "secret1";
-            Button(page, Text("xamarin.login")).SendClicked();
-            Until(() => WebApiServices.loggedIn && !(Top is LoginPage), "login");
-        }
-
         // lines the store already holds for the app's customer
         void Put(int productId, int qty, int type = 1) => Me.Cart.Add(new Store.CartItem { Id = 100 + Me.Cart.Count, ProductId = productId, Quantity = qty, Type = type });
 
@@ -90,8 +79,8 @@ namespace fenveVan.Tests
         {
             Launch();
             var page = OpenFeatured("Smartphone X");
-            Tap(Img(page, "addToCartCircleBorderGreen.png"));
-            Tap(Img(page, "addToWishlistCircleBorder.png"));
+            Tap(Icon(page, "addToCartCircleBorderGreen.png"));
+            Tap(Icon(page, "addToWishlistCircleBorder.png"));
             Assert.Equal(new[] { "Smartphone X " + Text("xamarin.producthasbeenaddedtocart"), "Smartphone X " + Text("xamarin.producthasbeenaddedtowishlist") }, UserDialogs.Toasts);
             Assert.Equal("cartLight1.png", Icon(ProductPage.cart));
             Assert.Equal("heartLight1.png", Icon(ProductPage.wishlist));
@@ -103,7 +92,7 @@ namespace fenveVan.Tests
         {
             Launch();
             var page = OpenFeatured("Custom T-Shirt");
-            Tap(Img(page, "addToCartCircleBorderGreen.png"));
+            Tap(Icon(page, "addToCartCircleBorderGreen.png"));
             var popup = TopPopup<ProductAttributesPopupPage>();
             var add = Button(popup, Text("xamarin.addtocart"));
             add.SendClicked();
@@ -141,7 +130,7 @@ namespace fenveVan.Tests
             Launch();
             var list = OpenCategory("Gifts & Rentals");
             var gift = OpenFromList(list, "Gift Card $25");
-            Tap(Img(gift, "addToCartCircleBorderGreen.png"));
+            Tap(Icon(gift, "addToCartCircleBorderGreen.png"));
             var popup = TopPopup<ProductAttributesPopupPage>();
             Entry E(string key) => Find<Entry>(popup, e => e.Placeholder == Text(key));
             Button(popup, Text("xamarin.addtocart")).SendClicked();
@@ -163,7 +152,7 @@ namespace fenveVan.Tests
 
             Nav.PopAsync().Wait();
             var tent = OpenFromList(list, "Camping Tent");
-            Tap(Img(tent, "addToWishlistCircleBorder.png"));
+            Tap(Icon(tent, "addToWishlistCircleBorder.png"));
             popup = TopPopup<ProductAttributesPopupPage>();
             var dates = All(popup).OfType<DatePicker>().ToList();
             dates[0].Date = DateTime.Today.AddDays(2);
@@ -183,11 +172,11 @@ namespace fenveVan.Tests
         {
             Launch();
             var page = OpenFeatured("Book Bundle");
-            Assert.Throws<InvalidOperationException>(() => Img(page, "addToCartCircleBorderGreen.png"));
+            Assert.Throws<InvalidOperationException>(() => Icon(page, "addToCartCircleBorderGreen.png"));
             var cells = Find<ListView>(page).GetCells().Cast<ViewCell>().ToList();
             Assert.Equal(new[] { "Novel A", "Novel B" }, cells.Select(c => ((ProductOverviewMobileModel)c.BindingContext).Name));
-            Tap(Img(cells[0], "cartDark.png"));
-            Tap(Img(cells[1], "heartDark.png"));
+            Tap(Icon(cells[0], "cartDark.png"));
+            Tap(Icon(cells[1], "heartDark.png"));
             Assert.Equal(new[] { "Novel A " + Text("xamarin.producthasbeenaddedtocart"), "Novel B " + Text("xamarin.producthasbeenaddedtowishlist") }, UserDialogs.Toasts);
             Assert.Equal(new[] { (8, 1), (9, 2) }, Me.Cart.Select(i => (i.ProductId, i.Type)));
             Assert.Equal("cartLight1.png", Icon(ProductPage.cart));
@@ -203,7 +192,7 @@ namespace fenveVan.Tests
             var list = OpenCategory("Electronics", "Phones");
             var before = Find<ListView>(list);
             var page = OpenFromList(list, "Smartphone X");
-            Tap(Img(page, "plus.png"));
+            Tap(Icon(page, "plus.png"));
             var popup = TopPopup<AddReviewPopupPage>();
             Button(popup, Text("xamarin.send")).SendClicked();
             Assert.Equal(Text("xamarin.pleasefillallfields"), LastDialog.Message);
@@ -230,7 +219,7 @@ namespace fenveVan.Tests
             Store.Settings.AllowAnonymousReviews = false;
             Launch();
             var page = OpenFeatured("Smartphone X");
-            Tap(Img(page, "plus.png"));
+            Tap(Icon(page, "plus.png"));
             var popup = TopPopup<AddReviewPopupPage>();
             Find<Entry>(popup).Text = "Nice";
             Find<Editor>(popup).Text = "Works.";
@@ -333,7 +322,7 @@ namespace fenveVan.Tests
         {
             Launch();
             LogIn();
-            Tap(Img(OpenFeatured("Laptop Pro 15"), "addToCartCircleBorderGreen.png"));
+            Tap(Icon(OpenFeatured("Laptop Pro 15"), "addToCartCircleBorderGreen.png"));
             Nav.PopAsync().Wait();
             Button(OpenCart(), Text("xamarin.checkout")).SendClicked();
             var checkout = (CheckoutPage)Top;

@@ -243,7 +243,7 @@ namespace fenveVan.Tests
             Assert.Equal("Startseite", IniProperties.homePage.Title);
             Assert.Equal("Einstellungen", settings.Title);
             var saved = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "ResourceStrings", "ResourceStrings.txt");
-            Assert.Contains("Erneut versuchen", File.ReadAllText(saved));
+            Assert.Contains("Erneut versuchen", System.IO.File.ReadAllText(saved));
 
             strings.resourceStrings = null;
             CrossConnectivity.Current.IsConnected = false;
