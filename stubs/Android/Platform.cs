@@ -22,12 +22,10 @@ namespace Xamarin.Forms
     public static class Forms
     {
         public static AContext Context { get; private set; }
-        public static bool IsInitialized { get; private set; }
 
         public static void Init(AContext activity, global::Android.OS.Bundle bundle)
         {
             Context = activity;
-            IsInitialized = true;
         }
     }
 }
@@ -57,27 +55,22 @@ namespace Xamarin.Forms.Platform.Android
         void SetElement(VisualElement element);
     }
 
-    public abstract class VisualElementRenderer<TElement> : global::Android.Views.View, IVisualElementRenderer where TElement : VisualElement
+    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.View, IVisualElementRenderer
+        where TView : View where TNativeView : global::Android.Views.View
     {
-        protected VisualElementRenderer(AContext context) : base(context) { }
+        protected ViewRenderer(AContext context) : base(context) { }
 
-        public TElement Element { get; private set; }
+        public TView Element { get; private set; }
         VisualElement IVisualElementRenderer.Element => Element;
 
         public void SetElement(VisualElement element)
         {
             var old = Element;
-            Element = (TElement)element;
-            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+            Element = (TView)element;
+            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
         }
 
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
-    }
-
-    public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView>
-        where TView : View where TNativeView : global::Android.Views.View
-    {
-        protected ViewRenderer(AContext context) : base(context) { }
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
 
         public TNativeView Control { get; private set; }
 
@@ -113,7 +106,7 @@ namespace Xamarin.Forms.Platform.Android
             if (Element.Source is UrlWebViewSource url)
                 Control.LoadUrl(url.Url);
             else if (Element.Source is HtmlWebViewSource html)
-                Control.LoadDataWithBaseURL(html.BaseUrl, html.Html, "text/html", "UTF-8", null);
+                Control.LoadDataWithBaseURL(null, html.Html, "text/html", "UTF-8", null);
         }
     }
 

@@ -28,10 +28,9 @@ namespace Xamarin.Facebook
     {
         internal static readonly ConcurrentDictionary<string, FacebookAccount> Issued = new ConcurrentDictionary<string, FacebookAccount>();
 
-        internal AccessToken(string token, string userId) { Token = token; UserId = userId; }
+        internal AccessToken(string token) { Token = token; }
 
         public string Token { get; }
-        public string UserId { get; }
         public static AccessToken CurrentAccessToken { get; internal set; }
     }
 
@@ -156,7 +155,7 @@ namespace Xamarin.Facebook.Login
             }
             var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
             AccessToken.Issued[token] = account;
-            AccessToken.CurrentAccessToken = new AccessToken(token, account.Id);
+            AccessToken.CurrentAccessToken = new AccessToken(token);
             callback?.OnSuccess(new LoginResult(AccessToken.CurrentAccessToken));
         }
 

@@ -13,7 +13,6 @@ namespace Xamarin.Forms
     public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
     public delegate object CoerceValueDelegate(BindableObject bindable, object value);
     public delegate void PropertyChangingEventHandler(object sender, PropertyChangingEventArgs e);
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
 
     public class PropertyChangingEventArgs : EventArgs
     {
@@ -25,26 +24,23 @@ namespace Xamarin.Forms
     {
         public string PropertyName { get; private set; }
         public Type ReturnType { get; private set; }
-        public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
-        public BindingMode DefaultBindingMode { get; private set; }
         internal CoerceValueDelegate Coerce;
         internal BindingPropertyChangedDelegate Changed;
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null, CoerceValueDelegate coerceValue = null)
+            BindingPropertyChangedDelegate propertyChanged = null, CoerceValueDelegate coerceValue = null)
         {
             return new BindableProperty
             {
-                PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType,
+                PropertyName = propertyName, ReturnType = returnType,
                 DefaultValue = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null),
-                DefaultBindingMode = defaultBindingMode, Changed = propertyChanged, Coerce = coerceValue
+                Changed = propertyChanged, Coerce = coerceValue
             };
         }
 
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
-            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
+        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null)
+            => Create(propertyName, returnType, declaringType, defaultValue);
 
         // value converted to this property's type, or false when it can't be
         internal bool TryConvert(ref object value)
@@ -66,22 +62,8 @@ namespace Xamarin.Forms
         }
     }
 
-    public abstract class BindingBase
-    {
-        public BindingMode Mode { get; set; }
-    }
-
-    public sealed class Binding : BindingBase
-    {
-        public Binding() { }
-        public Binding(string path, BindingMode mode = BindingMode.Default) { Path = path; Mode = mode; }
-        public string Path { get; set; }
-    }
-
     public abstract class BindableObject : INotifyPropertyChanged
     {
-        public static readonly BindableProperty BindingContextProperty = BindableProperty.Create(nameof(BindingContext), typeof(object), typeof(BindableObject));
-
         readonly Dictionary<BindableProperty, object> _values = new Dictionary<BindableProperty, object>();
         readonly Dictionary<BindableProperty, BindingExpression> _bindings = new Dictionary<BindableProperty, BindingExpression>();
         object _context;
@@ -122,13 +104,11 @@ namespace Xamarin.Forms
 
         public object GetValue(BindableProperty property)
         {
-            if (property == BindingContextProperty) return _context;
             return _values.TryGetValue(property, out var v) ? v : property.DefaultValue;
         }
 
         public void SetValue(BindableProperty property, object value)
         {
-            if (property == BindingContextProperty) { BindingContext = value; return; }
             if (_bindings.TryGetValue(property, out var b)) { b.Detach(); _bindings.Remove(property); }
             if (!property.TryConvert(ref value))
                 throw new ArgumentException($"Value was an invalid value for {property.PropertyName}", nameof(value));
@@ -146,26 +126,23 @@ namespace Xamarin.Forms
             property.Changed?.Invoke(this, old, value);
         }
 
-        public void SetBinding(BindableProperty targetProperty, BindingBase binding)
+        public void SetBinding(BindableProperty targetProperty, string path)
         {
             if (_bindings.TryGetValue(targetProperty, out var old)) old.Detach();
-            var e = new BindingExpression(this, targetProperty, (Binding)binding);
+            var e = new BindingExpression(this, targetProperty, path);
             _bindings[targetProperty] = e;
             e.Apply();
         }
-
-        public void SetBinding(BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default)
-            => SetBinding(targetProperty, new Binding(path, mode));
 
         // one-way: reads Path from the BindingContext, follows INotifyPropertyChanged sources
         sealed class BindingExpression
         {
             readonly BindableObject _target;
             readonly BindableProperty _property;
-            readonly Binding _binding;
+            readonly string _path;
             readonly List<(INotifyPropertyChanged src, PropertyChangedEventHandler h)> _subs = new List<(INotifyPropertyChanged, PropertyChangedEventHandler)>();
 
-            public BindingExpression(BindableObject target, BindableProperty property, Binding binding) { _target = target; _property = property; _binding = binding; }
+            public BindingExpression(BindableObject target, BindableProperty property, string path) { _target = target; _property = property; _path = path; }
 
             public void Detach()
             {
@@ -180,7 +157,7 @@ namespace Xamarin.Forms
                 if (source == null) return;
                 object current = source;
                 bool found = true;
-                foreach (var part in (_binding.Path ?? "").Split('.').Select(p => p.Trim()).Where(p => p.Length > 0))
+                foreach (var part in (_path ?? "").Split('.').Select(p => p.Trim()).Where(p => p.Length > 0))
                 {
                     if (current == null) { found = false; break; }
                     if (current is INotifyPropertyChanged npc)

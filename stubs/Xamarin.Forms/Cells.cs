@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -15,7 +14,6 @@ namespace Xamarin.Forms
         readonly Func<object> _load;
         public DataTemplate() { }
         public DataTemplate(Type type) { _load = () => Activator.CreateInstance(type); }
-        public DataTemplate(Func<object> loadTemplate) { _load = loadTemplate; }
         public object CreateContent() => _load();
     }
 
@@ -30,25 +28,19 @@ namespace Xamarin.Forms
         bool _appeared;
         public double Height { get; set; } = -1;
         public bool IsEnabled { get; set; } = true;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
         protected virtual void OnAppearing() { }
-        protected virtual void OnDisappearing() { }
 
         public void SendAppearing()
         {
             if (_appeared) return;
             _appeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
         }
 
         public void SendDisappearing()
         {
             if (!_appeared) return;
             _appeared = false;
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -72,41 +64,36 @@ namespace Xamarin.Forms
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
+        public SelectedItemChangedEventArgs(object selectedItem) { SelectedItem = selectedItem; }
         public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
 
     public sealed class ItemVisibilityEventArgs : EventArgs
     {
-        public ItemVisibilityEventArgs(object item, int itemIndex) { Item = item; ItemIndex = itemIndex; }
+        public ItemVisibilityEventArgs(object item) { Item = item; }
         public object Item { get; }
-        public int ItemIndex { get; }
     }
 
     public class ListView : View
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView));
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-            propertyChanged: (b, o, n) => { var l = (ListView)b; l.ItemSelected?.Invoke(l, new SelectedItemChangedEventArgs(n, l.IndexOf(n))); });
-        public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null,
+            propertyChanged: (b, o, n) => { var l = (ListView)b; l.ItemSelected?.Invoke(l, new SelectedItemChangedEventArgs(n)); });
+        public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
-        public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView));
 
         List<Cell> _cells = new List<Cell>();
         DataTemplate _cellsTemplate;
 
         public ListView() { }
-        public ListView(ListViewCachingStrategy strategy) { CachingStrategy = strategy; }
+        public ListView(ListViewCachingStrategy strategy) { }
 
-        public ListViewCachingStrategy CachingStrategy { get; }
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
         public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
-        public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
         public int RowHeight { get; set; } = -1;
         public bool HasUnevenRows { get; set; }
         public object Footer { get; set; }
@@ -115,14 +102,6 @@ namespace Xamarin.Forms
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
         public event EventHandler Refreshing;
-
-        int IndexOf(object item)
-        {
-            if (item == null || ItemsSource == null) return -1;
-            int i = 0;
-            foreach (var x in ItemsSource) { if (Equals(x, item)) return i; i++; }
-            return -1;
-        }
 
         // the rows for the current items, made from ItemTemplate (a row keeps its cell while its item stays in the list)
         public IList<Cell> GetCells()
@@ -152,13 +131,12 @@ namespace Xamarin.Forms
 
         // input handles: a row scrolls into view, the user pulls to refresh
 
-        public void SendItemAppearing(object item) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item, IndexOf(item)));
+        public void SendItemAppearing(object item) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item));
 
         public void SendRefreshing()
         {
             if (!IsPullToRefreshEnabled) return;
             IsRefreshing = true;
-            RefreshCommand?.Execute(null);
             Refreshing?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -184,7 +162,6 @@ namespace Xamarin.Forms
         public TableView(TableRoot root) { Root = root; }
         public TableIntent Intent { get; set; } = TableIntent.Data;
         public bool HasUnevenRows { get; set; }
-        public int RowHeight { get; set; } = -1;
 
         // cells of the root's sections are children of the table (also when added later)
         public TableRoot Root

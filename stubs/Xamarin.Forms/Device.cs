@@ -24,12 +24,11 @@ namespace Xamarin.Forms
 
     public class Command : ICommand
     {
-        readonly Action<object> _execute;
-        public Command(Action execute) : this(_ => execute()) { }
-        public Command(Action<object> execute) { _execute = execute; }
+        readonly Action _execute;
+        public Command(Action execute) { _execute = execute; }
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => true;
-        public void Execute(object parameter) => _execute(parameter);
+        public void Execute(object parameter) => _execute();
     }
 
     // animations finish at once with their end values; the result is false (not cancelled)

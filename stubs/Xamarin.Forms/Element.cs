@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -21,12 +20,9 @@ namespace Xamarin.Forms
                 OnPropertyChanging();
                 _parent = value;
                 if (value != null) SetInheritedBindingContext(value.BindingContext);
-                OnParentSet();
                 OnPropertyChanged();
             }
         }
-
-        protected virtual void OnParentSet() { }
 
         internal void AddLogical(Element child)
         {
@@ -60,13 +56,7 @@ namespace Xamarin.Forms
         protected override void ClearItems() { var items = new List<T>(this); base.ClearItems(); foreach (var i in items) _owner.RemoveLogical(i); }
     }
 
-    public class NavigableElement : Element
-    {
-        NavigationProxy _navigation;
-        public INavigation Navigation => _navigation ??= new NavigationProxy(this);
-    }
-
-    public class VisualElement : NavigableElement
+    public class VisualElement : Element
     {
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
@@ -80,7 +70,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty AnchorXProperty = BindableProperty.Create(nameof(AnchorX), typeof(double), typeof(VisualElement), .5d);
         public static readonly BindableProperty AnchorYProperty = BindableProperty.Create(nameof(AnchorY), typeof(double), typeof(VisualElement), .5d);
-        public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
@@ -94,7 +83,6 @@ namespace Xamarin.Forms
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
         public double AnchorX { get => (double)GetValue(AnchorXProperty); set => SetValue(AnchorXProperty, value); }
         public double AnchorY { get => (double)GetValue(AnchorYProperty); set => SetValue(AnchorYProperty, value); }
-        public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 
         // nothing is laid out: no size, no position
         public double X => 0;
@@ -102,11 +90,10 @@ namespace Xamarin.Forms
         public double Width => -1;
         public double Height => -1;
 
-        public bool Focus()
-        {
-            SetValueCore(IsFocusedProperty, true);
-            return true;
-        }
+        NavigationProxy _navigation;
+        public INavigation Navigation => _navigation ??= new NavigationProxy(this);
+
+        public bool Focus() => true;
     }
 
     public class View : VisualElement
@@ -133,41 +120,24 @@ namespace Xamarin.Forms
 
     public interface IGestureRecognizer { }
 
-    public class GestureRecognizer : Element, IGestureRecognizer { }
-
-    public class TappedEventArgs : EventArgs
+    public sealed class TapGestureRecognizer : Element, IGestureRecognizer
     {
-        public TappedEventArgs(object parameter) { Parameter = parameter; }
-        public object Parameter { get; }
-    }
-
-    public sealed class TapGestureRecognizer : GestureRecognizer
-    {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer));
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler Tapped;
 
         // input handle: a tap on the view this recognizer is attached to
-        public void SendTapped(View view)
-        {
-            if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
-            Tapped?.Invoke(view, new TappedEventArgs(CommandParameter));
-        }
+        public void SendTapped(View view) => Tapped?.Invoke(view, EventArgs.Empty);
     }
 
-    public enum GestureStatus { Started = 0, Running = 1, Completed = 2, Canceled = 3 }
+    public enum GestureStatus { Started = 0, Running = 1, Completed = 2 }
 
     public class PinchGestureUpdatedEventArgs : EventArgs
     {
-        public PinchGestureUpdatedEventArgs(GestureStatus status, double scale, Point origin) { Status = status; Scale = scale; ScaleOrigin = origin; }
         public GestureStatus Status { get; }
         public double Scale { get; } = 1;
         public Point ScaleOrigin { get; }
     }
 
-    public sealed class PinchGestureRecognizer : GestureRecognizer
+    public sealed class PinchGestureRecognizer : Element, IGestureRecognizer
     {
         public event EventHandler<PinchGestureUpdatedEventArgs> PinchUpdated;
     }

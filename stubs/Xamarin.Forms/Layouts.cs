@@ -58,11 +58,6 @@ namespace Xamarin.Forms
         public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
-        public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
-        public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
-        public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-        public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
-
         // Grid.Children is the same ordered list as Layout<View>.Children
         sealed class GridChildren : IGridList<View>
         {
@@ -73,8 +68,8 @@ namespace Xamarin.Forms
             public void Add(View view, int left, int top) => Add(view, left, left + 1, top, top + 1);
             public void Add(View view, int left, int right, int top, int bottom)
             {
-                SetColumn(view, left); SetColumnSpan(view, right - left);
-                SetRow(view, top); SetRowSpan(view, bottom - top);
+                view.SetValue(ColumnProperty, left); view.SetValue(ColumnSpanProperty, right - left);
+                view.SetValue(RowProperty, top); view.SetValue(RowSpanProperty, bottom - top);
                 L.Add(view);
             }
 

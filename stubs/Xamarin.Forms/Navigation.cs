@@ -13,13 +13,10 @@ namespace Xamarin.Forms
         IReadOnlyList<Page> NavigationStack { get; }
         IReadOnlyList<Page> ModalStack { get; }
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
         Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
+        Task PushAsync(Page page, bool animated);
         void RemovePage(Page page);
-        Task PushModalAsync(Page page);
         Task PushModalAsync(Page page, bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
@@ -53,16 +50,12 @@ namespace Xamarin.Forms
 
         public Task PushAsync(Page page) => Required.PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
-        public Task<Page> PopAsync() => Required.PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Required.PopAsync(animated);
-        public Task PopToRootAsync() => Required.PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => Required.PopToRootAsync(animated);
+        public Task<Page> PopAsync() => Required.PopAsync();
+        public Task PopToRootAsync() => Required.PopToRootAsync();
         public void RemovePage(Page page) => Required.RemovePage(page);
 
         // the page on screen below the modal pages
         static Page Top => Modals.LastOrDefault() ?? App?.MainPage;
-
-        public Task PushModalAsync(Page page) => PushModalAsync(page, true);
 
         public Task PushModalAsync(Page page, bool animated)
         {

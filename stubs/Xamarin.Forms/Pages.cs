@@ -4,14 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 using Xamarin.Forms.PlatformConfiguration;
 
 namespace Xamarin.Forms
 {
     public class DialogRequest
     {
-        public string Title, Message, Cancel, Accept, Destruction;
+        public string Title, Message, Cancel, Accept;
         public string[] Buttons;
         public bool IsActionSheet;
     }
@@ -30,33 +29,20 @@ namespace Xamarin.Forms
         }
     }
 
-    public class MenuItem : Element
+    public class ToolbarItem : Element
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem));
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(MenuItem));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem));
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ToolbarItem));
+        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(ToolbarItem));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get; set; }
         public bool IsEnabled { get; set; } = true;
         public event EventHandler Clicked;
 
         // input handle: the user taps the item
         public void Activate()
         {
-            if (Command != null && IsEnabled) Command.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
-    }
-
-    public class ToolbarItem : MenuItem
-    {
-    }
-
-    public interface IPageContainer<out T> where T : Page
-    {
-        T CurrentPage { get; }
     }
 
     public class Page : VisualElement
@@ -71,8 +57,6 @@ namespace Xamarin.Forms
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public IList<ToolbarItem> ToolbarItems { get; }
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
 
         internal bool HasAppeared { get; private set; }
 
@@ -80,7 +64,6 @@ namespace Xamarin.Forms
         internal virtual IEnumerable<Page> ShownChildren => Enumerable.Empty<Page>();
 
         protected virtual void OnAppearing() { }
-        protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
 
         // the platform's calls: the page comes on / goes off the screen, the back button is pressed
@@ -89,7 +72,6 @@ namespace Xamarin.Forms
             if (HasAppeared) return;
             HasAppeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             foreach (var p in ShownChildren.ToList()) p?.SendAppearing();
         }
 
@@ -98,11 +80,7 @@ namespace Xamarin.Forms
             if (!HasAppeared) return;
             HasAppeared = false;
             foreach (var p in ShownChildren.ToList()) p?.SendDisappearing();
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
-
-        public bool SendBackButtonPressed() => OnBackButtonPressed();
 
         // a page shown in place of another: the old one goes off the screen if it was on, the new one comes on
         internal void Swap(Page oldPage, Page newPage)
@@ -121,7 +99,7 @@ namespace Xamarin.Forms
         }
 
         public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-            => Task.FromResult(Dialogs.Show(new DialogRequest { Title = title, Cancel = cancel, Destruction = destruction, Buttons = buttons, IsActionSheet = true }));
+            => Task.FromResult(Dialogs.Show(new DialogRequest { Title = title, Cancel = cancel, Buttons = buttons, IsActionSheet = true }));
     }
 
     public class ContentPage : Page
@@ -142,7 +120,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class NavigationPage : Page, IPageContainer<Page>
+    public class NavigationPage : Page
     {
         readonly List<Page> _stack = new List<Page>();
 
@@ -154,13 +132,6 @@ namespace Xamarin.Forms
         public Color BarTextColor { get; set; } = Color.Default;
         internal IReadOnlyList<Page> Stack => _stack;
         internal override IEnumerable<Page> ShownChildren => _stack.Count > 0 ? new[] { CurrentPage } : Enumerable.Empty<Page>();
-
-        protected override bool OnBackButtonPressed()
-        {
-            if (CurrentPage?.SendBackButtonPressed() == true) return true;
-            if (_stack.Count > 1) { PopAsync(); return true; }
-            return false;
-        }
 
         public Task PushAsync(Page page) => PushAsync(page, true);
 
@@ -174,9 +145,7 @@ namespace Xamarin.Forms
             return Task.CompletedTask;
         }
 
-        public Task<Page> PopAsync() => PopAsync(true);
-
-        public Task<Page> PopAsync(bool animated)
+        public Task<Page> PopAsync()
         {
             if (_stack.Count <= 1) return Task.FromResult<Page>(null);
             var page = CurrentPage;
@@ -187,9 +156,7 @@ namespace Xamarin.Forms
             return Task.FromResult(page);
         }
 
-        public Task PopToRootAsync() => PopToRootAsync(true);
-
-        public Task PopToRootAsync(bool animated)
+        public Task PopToRootAsync()
         {
             if (_stack.Count <= 1) return Task.CompletedTask;
             var top = CurrentPage;
@@ -209,27 +176,25 @@ namespace Xamarin.Forms
         }
     }
 
-    public abstract class MultiPage<T> : Page, IPageContainer<T> where T : Page
+    public class TabbedPage : Page
     {
-        T _current;
+        Page _current;
         object _selected;
-        readonly ElementCollection<T> _children;
+        readonly ElementCollection<Page> _children;
 
-        protected MultiPage()
+        public TabbedPage()
         {
-            _children = new ElementCollection<T>(this);
+            _children = new ElementCollection<Page>(this);
             _children.CollectionChanged += (s, e) =>
             {
                 if (_current == null || !_children.Contains(_current)) CurrentPage = _children.FirstOrDefault();
             };
         }
 
-        public IList<T> Children => _children;
-        public event EventHandler CurrentPageChanged;
+        public IList<Page> Children => _children;
         internal override IEnumerable<Page> ShownChildren => _current != null ? new Page[] { _current } : Enumerable.Empty<Page>();
-        protected override bool OnBackButtonPressed() => _current?.SendBackButtonPressed() == true;
 
-        public T CurrentPage
+        public Page CurrentPage
         {
             get => _current;
             set
@@ -242,35 +207,30 @@ namespace Xamarin.Forms
                 Swap(old, value);
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(SelectedItem));
-                CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         public object SelectedItem
         {
             get => _selected;
-            set { if (value is T page) CurrentPage = page; else _selected = value; }
+            set { if (value is Page page) CurrentPage = page; else _selected = value; }
         }
-    }
 
-    public class TabbedPage : MultiPage<Page>, IElementConfiguration<TabbedPage>
-    {
         public Color BarBackgroundColor { get; set; } = Color.Default;
         public Color BarTextColor { get; set; } = Color.Default;
         public Color SelectedTabColor { get; set; } = Color.Default;
         public Color UnselectedTabColor { get; set; } = Color.Default;
-        public IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, TabbedPage>(this);
+        public IPlatformElementConfiguration<T, TabbedPage> On<T>() => new PlatformElementConfiguration<T, TabbedPage>(this);
     }
 
     public class MasterDetailPage : Page
     {
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false, BindingMode.TwoWay);
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false);
 
         Page _master, _detail;
 
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
         internal override IEnumerable<Page> ShownChildren => new[] { _master, _detail }.Where(p => p != null);
-        protected override bool OnBackButtonPressed() => (IsPresented && _master?.SendBackButtonPressed() == true) || _detail?.SendBackButtonPressed() == true;
 
         public Page Master { get => _master; set => SetPage(ref _master, value); }
         public Page Detail { get => _detail; set => SetPage(ref _detail, value); }

@@ -4,20 +4,13 @@ using Xamarin.Forms.PlatformConfiguration;
 
 namespace Xamarin.Forms
 {
-    public interface IConfigPlatform { }
-
-    public interface IPlatformElementConfiguration<out TPlatform, out TElement> where TPlatform : IConfigPlatform where TElement : Element
+    public interface IPlatformElementConfiguration<out TPlatform, out TElement> where TElement : Element
     {
         TElement Element { get; }
     }
 
-    public interface IElementConfiguration<out TElement> where TElement : Element
-    {
-        IPlatformElementConfiguration<T, TElement> On<T>() where T : IConfigPlatform;
-    }
-
     internal sealed class PlatformElementConfiguration<TPlatform, TElement> : IPlatformElementConfiguration<TPlatform, TElement>
-        where TPlatform : IConfigPlatform where TElement : Element
+        where TElement : Element
     {
         public PlatformElementConfiguration(TElement element) { Element = element; }
         public TElement Element { get; }
@@ -26,7 +19,7 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.PlatformConfiguration
 {
-    public sealed class Android : IConfigPlatform { }
+    public sealed class Android { }
 }
 
 namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific

@@ -5,21 +5,20 @@ using System.Globalization;
 
 namespace Xamarin.Forms
 {
-    public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+    public enum FontAttributes { None = 0, Bold = 1 }
     public enum TextAlignment { Start, Center, End }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    public enum LineBreakMode { WordWrap, TailTruncation }
     public enum StackOrientation { Vertical, Horizontal }
     public enum SeparatorVisibility { Default, None }
-    public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
-    public enum TableIntent { Menu, Settings, Form, Data }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-    public enum Aspect { AspectFit, AspectFill, Fill }
+    public enum ListViewCachingStrategy { RecycleElement = 1 }
+    public enum TableIntent { Settings, Data }
+    public enum TargetIdiom { Phone, Tablet }
+    public enum Aspect { AspectFit }
     public enum LayoutAlignment { Start = 0, Center = 1, End = 2, Fill = 3 }
     public enum GridUnitType { Absolute, Star, Auto }
 
     public struct Point
     {
-        public Point(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
     }
@@ -28,9 +27,7 @@ namespace Xamarin.Forms
     {
         readonly bool _isDefault;
         Color(bool isDefault) : this(-1, -1, -1, -1) { _isDefault = isDefault; }
-        public Color(double r, double g, double b, double a) { R = r; G = g; B = b; A = a; _isDefault = false; }
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
-        public Color(double value) : this(value, value, value, 1) { }
+        Color(double r, double g, double b, double a) { R = r; G = g; B = b; A = a; _isDefault = false; }
 
         public double R { get; }
         public double G { get; }
@@ -38,9 +35,7 @@ namespace Xamarin.Forms
         public double A { get; }
 
         public static Color Default => new Color(true);
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
-        public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
+        static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
 
         public static Color FromHex(string hex)
@@ -51,8 +46,6 @@ namespace Xamarin.Forms
             return hex.Length == 8 ? FromRgba(H(2), H(4), H(6), H(0)) : FromRgb(H(0), H(2), H(4));
         }
 
-        public string ToHex() => $"#{(int)Math.Round(A * 255):X2}{(int)Math.Round(R * 255):X2}{(int)Math.Round(G * 255):X2}{(int)Math.Round(B * 255):X2}";
-
         public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color White = FromRgb(255, 255, 255);
@@ -60,20 +53,16 @@ namespace Xamarin.Forms
         public static readonly Color DarkRed = FromRgb(139, 0, 0);
         public static readonly Color Gray = FromRgb(128, 128, 128);
         public static readonly Color LightGray = FromRgb(211, 211, 211);
-        public static readonly Color DimGray = FromRgb(105, 105, 105);
 
         public bool Equals(Color other) => _isDefault == other._isDefault && R == other.R && G == other.G && B == other.B && A == other.A;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(R, G, B, A, _isDefault);
-        public static bool operator ==(Color a, Color b) => a.Equals(b);
-        public static bool operator !=(Color a, Color b) => !a.Equals(b);
-        public override string ToString() => _isDefault ? "Default" : ToHex();
+        public override string ToString() => _isDefault ? "Default" : $"#{(int)Math.Round(A * 255):X2}{(int)Math.Round(R * 255):X2}{(int)Math.Round(G * 255):X2}{(int)Math.Round(B * 255):X2}";
     }
 
     public struct Thickness : IEquatable<Thickness>
     {
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
-        public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
         public double Left { get; set; }
         public double Top { get; set; }
@@ -83,8 +72,6 @@ namespace Xamarin.Forms
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
     }
 
     public struct GridLength : IEquatable<GridLength>
@@ -144,34 +131,26 @@ namespace Xamarin.Forms
 
     public abstract class ImageSource : Element
     {
-        public virtual bool IsEmpty => false;
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-        public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
         public static implicit operator ImageSource(string source)
-            => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
-        public static implicit operator ImageSource(Uri uri) => FromUri(uri);
+            => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? new UriImageSource { Uri = uri } : FromFile(source);
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public string File { get; set; }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
-        public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
-        public static implicit operator string(FileImageSource file) => file?.File;
         public override string ToString() => "File: " + File;
     }
 
     public sealed class UriImageSource : ImageSource
     {
         public Uri Uri { get; set; }
-        public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
     }
 
     public abstract class WebViewSource : BindableObject
     {
         public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
-        public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
     }
 
     public class UrlWebViewSource : WebViewSource
@@ -182,6 +161,5 @@ namespace Xamarin.Forms
     public class HtmlWebViewSource : WebViewSource
     {
         public string Html { get; set; }
-        public string BaseUrl { get; set; }
     }
 }

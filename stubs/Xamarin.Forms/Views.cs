@@ -10,30 +10,10 @@ using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
-    }
-
     public class CheckedChangedEventArgs : EventArgs
     {
         public CheckedChangedEventArgs(bool value) { Value = value; }
         public bool Value { get; }
-    }
-
-    public class ToggledEventArgs : EventArgs
-    {
-        public ToggledEventArgs(bool value) { Value = value; }
-        public bool Value { get; }
-    }
-
-    public class DateChangedEventArgs : EventArgs
-    {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate) { OldDate = oldDate; NewDate = newDate; }
-        public DateTime OldDate { get; }
-        public DateTime NewDate { get; }
     }
 
     public class Label : View
@@ -53,44 +33,34 @@ namespace Xamarin.Forms
     public class Button : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Button));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public Color TextColor { get; set; } = Color.Default;
         public Color BorderColor { get; set; } = Color.Default;
         public double BorderWidth { get; set; } = -1;
-        public int CornerRadius { get; set; } = -1;
         public double FontSize { get; set; } = 14;
-        public FontAttributes FontAttributes { get; set; }
         public event EventHandler Clicked;
 
         // input handle: the user taps the button (nothing happens while it is disabled)
         public void SendClicked()
         {
             if (!IsEnabled) return;
-            Command?.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
 
     public class InputView : View
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get; set; }
         public Color TextColor { get; set; } = Color.Default;
         public Keyboard Keyboard { get; set; } = Keyboard.Default;
         public double FontSize { get; set; } = 14;
-        public event EventHandler<TextChangedEventArgs> TextChanged;
     }
 
     public class Entry : InputView
     {
         public bool IsPassword { get; set; }
-        public TextAlignment HorizontalTextAlignment { get; set; }
     }
 
     public class Editor : InputView
@@ -108,10 +78,10 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker),
             propertyChanged: (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
-        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1,
             coerceValue: (b, v) => Math.Min(Math.Max((int)v, -1), ((Picker)b).Items.Count - 1),
             propertyChanged: (b, o, n) => ((Picker)b).OnSelectedIndexChanged());
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null, BindingMode.TwoWay,
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null,
             propertyChanged: (b, o, n) => ((Picker)b).OnSelectedItemChanged(n));
 
         readonly ObservableCollection<string> _items = new ObservableCollection<string>();
@@ -161,18 +131,15 @@ namespace Xamarin.Forms
 
     public class DatePicker : View
     {
-        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)));
+        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), DateTime.Today);
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public DateTime MinimumDate { get; set; } = new DateTime(1900, 1, 1);
-        public string Format { get; set; } = "d";
         public Color TextColor { get; set; } = Color.Default;
-        public event EventHandler<DateChangedEventArgs> DateSelected;
     }
 
     public class CheckBox : View
     {
-        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay,
+        public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false,
             propertyChanged: (b, o, n) => ((CheckBox)b).CheckedChanged?.Invoke(b, new CheckedChangedEventArgs((bool)n)));
         public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public Color Color { get; set; } = Color.Default;
@@ -181,10 +148,8 @@ namespace Xamarin.Forms
 
     public class Switch : View
     {
-        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false);
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public event EventHandler<ToggledEventArgs> Toggled;
     }
 
     public class BoxView : View
@@ -201,20 +166,14 @@ namespace Xamarin.Forms
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
     }
 
-    public enum WebNavigationEvent { Back = 1, Forward = 2, NewPage = 3, Refresh = 4 }
-    public enum WebNavigationResult { Success = 1, Cancel = 2, Timeout = 3, Failure = 4 }
+    public enum WebNavigationEvent { NewPage = 3 }
+    public enum WebNavigationResult { Success = 1 }
 
-    public class WebNavigationEventArgs : EventArgs
+    public class WebNavigatedEventArgs : EventArgs
     {
-        protected WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) { NavigationEvent = navigationEvent; Source = source; Url = url; }
-        public WebNavigationEvent NavigationEvent { get; }
+        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) { Source = source; Url = url; Result = result; }
         public WebViewSource Source { get; }
         public string Url { get; }
-    }
-
-    public class WebNavigatedEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(navigationEvent, source, url) { Result = result; }
         public WebNavigationResult Result { get; }
     }
 
