@@ -296,6 +296,8 @@ namespace fenveVan.Tests
             Assert.Equal("Einstellungen", page.Title);
             Assert.Equal("Mein Konto", HamburgerPage.myAccountLabel.Text);
             Assert.Equal(2, Store.CustomerByToken(WebApiServices.Token).LanguageId);
+            Tap(HamburgerPage.myAccountLabel);
+            Label(Assert.IsType<LoginPage>(Top), "Passwort vergessen?");
         }
 
         [Theory]

@@ -17,15 +17,16 @@ namespace StoreApi
     {
         public class StoreSettings
         {
-            public string Version, RegistrationType, DiscountName;
+            public string Version, RegistrationType;
             public bool AnonymousCheckoutAllowed, RewardPointsEnabled, AllowLoginFacebook, AllowAnonymousReviews;
             public decimal PointsForPurchasesAmount, PointsExchangeRate, DiscountPercent, DiscountMinSubtotal;
             public int PointsForPurchasesPoints;
             public bool CompanyEnabled, CompanyRequired, StreetAddressEnabled, StreetAddressRequired, StreetAddress2Enabled, StreetAddress2Required, CityEnabled, CityRequired,
                 ZipPostalCodeEnabled, ZipPostalCodeRequired, CountryEnabled, StateProvinceEnabled, PhoneEnabled, PhoneRequired, FaxEnabled, FaxRequired;
+            public bool GenderEnabled, DateOfBirthEnabled, CustomerCompanyEnabled, CustomerPhoneEnabled, NewsletterEnabled, AllowCustomerReviews, FreeShippingNotificationEnabled, EmailAFriendEnabled;
         }
-        public class Language { public int Id; public string Name, LanguageCulture, DateFormat, FlagImageFileName; }
-        public class Currency { public int Id; public string Name, CurrencyCode, Symbol; public decimal Rate; }
+        public class Language { public int Id; public string Name, DateFormat; }
+        public class Currency { public int Id; public string Name, Symbol; public decimal Rate; }
         public class Country { public int Id; public string Name; }
         public class Category { public int Id, ParentId; public string Name, SeName, Picture; public bool ShowOnHomePage; }
         public class Manufacturer { public int Id; public string Name, SeName, Picture; public bool ShowOnHomePage; }
@@ -55,7 +56,7 @@ namespace StoreApi
         public class Customer
         {
             public int Id, LanguageId = 1, CurrencyId = 1;
-            public string Email, Password, FirstName, LastName, FacebookId, Company, Phone, Gender;
+            public string Email, Password, FirstName, LastName, FacebookId;
             public bool Registered, Active = true;
             public List<Address> Addresses = new(); public List<PointsEntry> Points = new(); public List<CartItem> Cart = new();
         }
@@ -138,7 +139,7 @@ namespace StoreApi
         {
             var r = Reviews.Where(x => x.ProductId == p.Id).ToList();
             // RatingSum: the average rating 0..5 (the app draws it against MaxRating 5)
-            return new { RatingSum = r.Count == 0 ? 0 : (int)Math.Round(r.Average(x => x.Rating), MidpointRounding.AwayFromZero), TotalReviews = r.Count, AllowCustomerReviews = true };
+            return new { RatingSum = r.Count == 0 ? 0 : (int)Math.Round(r.Average(x => x.Rating), MidpointRounding.AwayFromZero), TotalReviews = r.Count, Settings.AllowCustomerReviews };
         }
 
         object Overview(Product p, Customer c) => new
@@ -150,7 +151,7 @@ namespace StoreApi
         object Details(Product p, Customer c) => new
         {
             p.Id, p.Name, p.SeName, p.ShortDescription, p.FullDescription, p.Sku, StockAvailability = Stock(p), IsRental = p.Rental, IsFreeShipping = p.FreeShipping,
-            FreeShippingNotificationEnabled = true, EmailAFriendEnabled = true,
+            Settings.FreeShippingNotificationEnabled, Settings.EmailAFriendEnabled,
             DefaultPictureModel = Pic(p.Pictures.FirstOrDefault(), "Picture of " + p.Name),
             PictureModels = p.Pictures.Select(x => Pic(x, "Picture of " + p.Name)).ToList(),
             ProductPrice = PriceModel(p, c),
@@ -421,7 +422,7 @@ namespace StoreApi
             var u = c.Registered ? new Customer { Id = NewId("customer", MaxId(Customers.Select(x => x.Id))) } : c;
             if (u != c) Customers.Add(u);
             u.Registered = true; u.Active = type == 1; u.Email = email; u.Password = pwd;
-            u.FirstName = Str(r["FirstName"]).Trim(); u.LastName = Str(r["LastName"]).Trim(); u.Company = Str(r["Company"]); u.Phone = Str(r["Phone"]); u.Gender = Str(r["Gender"]);
+            u.FirstName = Str(r["FirstName"]).Trim(); u.LastName = Str(r["LastName"]).Trim();
             return Ok(new { Success = true, RegistrationType = type, Token = type == 1 ? NewToken(u) : null, Errors = new List<string>() });
         }
 
@@ -558,9 +559,9 @@ namespace StoreApi
                 case "Customer.PrepareRegister":
                     return Ok(new
                     {
-                        FirstName = "", LastName = "", Email = "", Password = (string)null, ConfirmPassword = (string)null, GenderEnabled = true, Gender = (string)null,
-                        DateOfBirthEnabled = true, DateOfBirthRequired = false, DateOfBirthDay = (int?)null, DateOfBirthMonth = (int?)null, DateOfBirthYear = (int?)null,
-                        CompanyEnabled = true, CompanyRequired = false, Company = (string)null, PhoneEnabled = true, PhoneRequired = false, Phone = (string)null, NewsletterEnabled = true, Newsletter = false
+                        FirstName = "", LastName = "", Email = "", Password = (string)null, ConfirmPassword = (string)null, Settings.GenderEnabled, Gender = (string)null,
+                        Settings.DateOfBirthEnabled, DateOfBirthRequired = false, DateOfBirthDay = (int?)null, DateOfBirthMonth = (int?)null, DateOfBirthYear = (int?)null,
+                        CompanyEnabled = Settings.CustomerCompanyEnabled, CompanyRequired = false, Company = (string)null, PhoneEnabled = Settings.CustomerPhoneEnabled, PhoneRequired = false, Phone = (string)null, Settings.NewsletterEnabled, Newsletter = false
                     });
                 case "Default.Register": return Register(c, b?["register"]);
                 case "Default.PasswordRecovery":
