@@ -124,6 +124,7 @@ namespace fenveVan.Tests
                 ClickFacebook(Top);
                 Assert.Same(Main, Top);
                 AssertGuest();
+                Assert.False((bool)Application.Current.Properties["LoggedInWithFacebook"]);
                 Assert.False(Store.CustomerByToken(WebApiServices.Token).Registered);
             }
             finally

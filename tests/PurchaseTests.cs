@@ -252,6 +252,7 @@ namespace fenveVan.Tests
             Assert.Equal(2, Me.Cart[0].Quantity);
             Assert.Contains(phone.Children, v => v is Label l && l.Text == Text("xamarin.totalprice") + ": $578.00");
             Label(cart, "$524.70");
+            Label(cart, Text("xamarin.discount") + ": -$58.30");
 
             cart.ToolbarItems[0].Activate();
             Assert.True(Box(Line(cart, "USB Cable")).IsChecked);
@@ -340,7 +341,7 @@ namespace fenveVan.Tests
             Assert.Same(checkout, Top);
             var done = Server.Url + res.Headers.Location.OriginalString;
             web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = done }, done, WebNavigationResult.Success));
-            Assert.IsType<OrderCompletedPage>(Top);
+            Label(Assert.IsType<OrderCompletedPage>(Top), Text("xamarin.ordernumber") + ": 2");
             Assert.DoesNotContain(Nav.Navigation.NavigationStack, p => p is CheckoutPage);
 
             Nav.PopToRootAsync().Wait();
@@ -365,6 +366,7 @@ namespace fenveVan.Tests
             var qty = Find<Picker>(Line(wl, "USB Cable"));
             qty.SelectedItem = Named<NameId>(qty.ItemsSource, n => n.id, "3");
             Assert.Equal(3, Me.Cart.Single(i => i.ProductId == 10).Quantity);
+            Label(Line(wl, "USB Cable"), Text("xamarin.totalprice") + ": $15.00");
 
             Box(Line(wl, "Smartphone Mini")).IsChecked = true;
             wl.ToolbarItems[2].Activate();

@@ -12,6 +12,7 @@ namespace fenveVan.Pages
         List<Frame> framesList;
         bool warningsExists;
         Label priceTotalLabel;
+        Label discountLabel;
 
         ShoppingCartModel shoppingCartModel;
         Label emptyCartLabel;
@@ -118,7 +119,7 @@ namespace fenveVan.Pages
 
 
                 string discount = orderTotalsMobileModel.Discount;
-                Label discountLabel = new Label();
+                discountLabel = new Label();
                 discountLabel.Text = strings.get("xamarin.discount") + ": " + discount;
                 discountLabel.FontSize = 14;
                 discountLabel.TextColor = Color.Black;
@@ -205,7 +206,7 @@ namespace fenveVan.Pages
                             count--;
                         }
                     }
-                    priceTotalLabel.Text = WebApiServices.getOrderTotals().OrderTotal;
+                    updateOrderTotals();
 
                     if (!WebApiServices.getShoppingCartItems().Items.Where(x => x.Warnings.Any()).Any())
                         Device.BeginInvokeOnMainThread(() => checkoutButton.IsEnabled = true);
@@ -370,9 +371,17 @@ namespace fenveVan.Pages
             {
                 shoppingCartModel = WebApiServices.getShoppingCartItems();
 
-                priceTotalLabel.Text = WebApiServices.getOrderTotals().OrderTotal;
+                updateOrderTotals();
                 subTotalLabel.Text = strings.get("xamarin.totalprice") + ": " + shoppingCartModel.Items.Where(x => x.Id.ToString() == id).First().SubTotal;
             }
+        }
+
+        void updateOrderTotals()
+        {
+            OrderTotalsMobileModel orderTotalsMobileModel = WebApiServices.getOrderTotals();
+            priceTotalLabel.Text = orderTotalsMobileModel.OrderTotal;
+            discountLabel.Text = strings.get("xamarin.discount") + ": " + orderTotalsMobileModel.Discount;
+            discountLabel.IsVisible = !String.IsNullOrEmpty(orderTotalsMobileModel.Discount);
         }
 
         private void Tgr_Tapped(object sender, EventArgs e)

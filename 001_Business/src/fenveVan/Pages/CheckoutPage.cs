@@ -44,7 +44,7 @@ namespace fenveVan.Pages
             {
                 webView.Navigated -= WebView_Navigated;
                 INavigation navigation = Navigation;
-                await navigation.PushAsync(new OrderCompletedPage());
+                await navigation.PushAsync(new OrderCompletedPage(e.Url.Substring(e.Url.LastIndexOf('/') + 1)));
                 navigation.RemovePage(this);
             }
         }

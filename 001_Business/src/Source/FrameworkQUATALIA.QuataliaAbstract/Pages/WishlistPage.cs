@@ -223,7 +223,7 @@ namespace fenveVan.Pages
                 attribut.HorizontalOptions = LayoutOptions.Fill;
                 attribut.VerticalOptions = LayoutOptions.Fill;
                 attribut.TextColor = Color.Black;
-                attribut.Text = wishlistItemModel.AttributeInfo.Replace("<br />", "\n");
+                attribut.Text = System.Net.WebUtility.HtmlDecode(wishlistItemModel.AttributeInfo.Replace("<br />", "\n"));
                 c.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 c.Children.Add(attribut, 1, 3, 2, 3);
             }
@@ -310,6 +310,13 @@ namespace fenveVan.Pages
         private void QuantityPicker_SelectedIndexChanged(object sender, EventArgs e, string id, Label subTotalLabel)
         {
             var businessResult = WebApiServices.updateCartQuantity(id,Convert.ToInt32(((NameId)((Picker)sender).SelectedItem).id));
+            if (!String.IsNullOrEmpty(businessResult))
+                DisplayAlert("", businessResult, strings.get("xamarin.ok"));
+            else
+            {
+                wishlistModel = WebApiServices.getWishlistItems();
+                subTotalLabel.Text = strings.get("xamarin.totalprice") + ": " + wishlistModel.Items.Where(x => x.Id.ToString() == id).First().SubTotal;
+            }
         }
         private void Tgr_Tapped(object sender, EventArgs e)
         {

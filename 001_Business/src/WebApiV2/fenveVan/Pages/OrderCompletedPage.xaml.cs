@@ -6,7 +6,7 @@ namespace fenveVan.Pages
 {
     public class OrderCompletedPage : ContentPage
     {
-        public OrderCompletedPage()
+        public OrderCompletedPage(string orderNumber)
         {
             BackgroundColor = Color.White;
 
@@ -26,7 +26,7 @@ namespace fenveVan.Pages
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 FontSize = 16,
                 FontAttributes = FontAttributes.Bold,
-                Text = strings.get("xamarin.ordernumber") + ": " + "666"
+                Text = strings.get("xamarin.ordernumber") + ": " + orderNumber
             };
 
             StackLayout sl = new StackLayout

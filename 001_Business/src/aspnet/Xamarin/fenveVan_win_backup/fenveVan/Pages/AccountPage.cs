@@ -187,6 +187,7 @@ namespace fenveVan.Pages
 
             Application.Current.Properties.Remove("Token");
             Application.Current.Properties["LoggedIn"] = false;
+            Application.Current.Properties["LoggedInWithFacebook"] = false;
 
             WebApiServices.loggedIn = false;
             WebApiServices.loggedInWithFacebook = false;
