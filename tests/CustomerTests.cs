@@ -14,7 +14,7 @@ namespace fenveVan.Tests
 {
     public class CustomerTests : AppTest
     {
-        static Entry Entry(Element root, string key) => Find<Entry>(root, e => e.Placeholder == Text(key) || e.Placeholder == Text(key) + " *");
+        static Entry Entry(Element root, string key) => Find<Entry>(root, e => e.Placeholder == Text(key));
 
         static void Type(Element root, params string[] keysAndTexts)
         {

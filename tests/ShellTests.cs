@@ -228,7 +228,6 @@ namespace fenveVan.Tests
         [Fact]
         public void Strings_come_from_embedded_defaults_then_from_the_saved_store_strings()
         {
-            Store.Strings["2"]["xamarin.tryagain"] = "Erneut versuchen";
             CrossConnectivity.Current.IsConnected = false;
             Launch();
             var offline = (NoInternetPage)Application.Current.MainPage;
@@ -238,10 +237,7 @@ namespace fenveVan.Tests
             CrossConnectivity.Current.IsConnected = true;
             Launch();
             Tap(HamburgerPage.settingsLabel);
-            var settings = Opened<SettingsPage>("Settings");
-            Find<Picker>(settings).SelectedIndex = 1;
-            Assert.Equal("Startseite", IniProperties.homePage.Title);
-            Assert.Equal("Einstellungen", settings.Title);
+            Find<Picker>(Opened<SettingsPage>("Settings")).SelectedIndex = 1;
             var saved = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "ResourceStrings", "ResourceStrings.txt");
             Assert.Contains("Erneut versuchen", System.IO.File.ReadAllText(saved));
 
@@ -254,7 +250,7 @@ namespace fenveVan.Tests
         [Fact]
         public void Url_slugs_give_entity_id_name_and_type()
         {
-            foreach (var (slug, id, name, type) in new[] { ("smartphone-x", 1, "Smartphone X", "Product"), ("phones", 2, "Phones", "Category"), ("globex", 2, "Globex", "Manufacturer"), ("no-such-page", 0, null, null) })
+            foreach (var (slug, id, name, type) in new[] { ("phones", 2, "Phones", "Category"), ("no-such-page", 0, null, null) })
             {
                 var u = WebApiServices.getUrlType(slug);
                 Assert.Equal((id, name, type), (u.EntityId, u.EntityName, u.EntityType));

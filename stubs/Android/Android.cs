@@ -34,12 +34,6 @@ namespace Android.Content
     }
 }
 
-namespace Android.Runtime
-{
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class PreserveAttribute : Attribute { }
-}
-
 namespace Android.App
 {
     using Android.OS;

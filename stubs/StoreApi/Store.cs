@@ -39,7 +39,7 @@ namespace StoreApi
         {
             public int Id, ManufacturerId; public int? Stock;
             public string Name, SeName, Sku, ShortDescription, FullDescription, GiftCard;
-            public decimal Price, DiscountPercent; public decimal? OldPrice;
+            public decimal Price, DiscountPercent;
             public bool Featured, New, FreeShipping, Hidden, Rental;
             public DateTime CreatedOn;
             public List<int> CategoryIds = new(), SpecOptionIds = new(), Related = new(), Grouped = new();
@@ -117,7 +117,7 @@ namespace StoreApi
         static string Fmt(decimal usd, Currency cur, decimal rate) { var v = Math.Round(usd * rate, 2); return (v < 0 ? "-" : "") + cur.Symbol + Math.Abs(v).ToString("#,##0.00", CultureInfo.InvariantCulture); }
         string Fmt(decimal usd, Customer c) => Fmt(usd, Cur(c), Cur(c).Rate);
         string Url(string path) => path.Contains("://") ? path : BaseUrl + "/" + path;
-        object Pic(string path, string title) => new { ImageUrl = Url(path ?? "images/default.png"), FullSizeImageUrl = Url(path ?? "images/default.png"), Title = title, AlternateText = title };
+        object Pic(string path) => new { ImageUrl = Url(path ?? "images/default.png"), FullSizeImageUrl = Url(path ?? "images/default.png") };
         IEnumerable<Product> Assoc(Product p) => p.Grouped.Select(P).Where(x => x != null);
         decimal Base(Product p) => p.Grouped.Count > 0 ? Assoc(p).Select(Base).DefaultIfEmpty(0).Min()
             : p.DiscountPercent > 0 ? Math.Round(p.Price * (100 - p.DiscountPercent) / 100, 2) : p.Price;
@@ -127,10 +127,10 @@ namespace StoreApi
         object PriceModel(Product p, Customer c)
         {
             var per = p.Rental ? " per day" : "";
-            if (p.Grouped.Count > 0) return new { OldPrice = (string)null, Price = "From " + Fmt(Base(p), c), PriceValue = Math.Round(Base(p) * Cur(c).Rate, 2), PriceWithDiscount = (string)null };
+            if (p.Grouped.Count > 0) return new { Price = "From " + Fmt(Base(p), c), PriceWithDiscount = (string)null };
             return new
             {
-                OldPrice = p.OldPrice.HasValue ? Fmt(p.OldPrice.Value, c) : null, Price = Fmt(p.Price, c) + per, PriceValue = Math.Round(Base(p) * Cur(c).Rate, 2),
+                Price = Fmt(p.Price, c) + per,
                 PriceWithDiscount = p.DiscountPercent > 0 ? Fmt(Base(p), c) + per : null
             };
         }
@@ -144,27 +144,27 @@ namespace StoreApi
 
         object Overview(Product p, Customer c) => new
         {
-            p.Id, p.Name, MarkAsNew = p.New, ProductPrice = PriceModel(p, c), DefaultPictureModel = Pic(p.Pictures.FirstOrDefault(), "Picture of " + p.Name),
+            p.Id, p.Name, MarkAsNew = p.New, ProductPrice = PriceModel(p, c), DefaultPictureModel = Pic(p.Pictures.FirstOrDefault()),
             ReviewOverviewModel = ReviewOverview(p), IsPlaceHolder = false, Manufacturer = ManName(p), DisplayAddToCart = p.Grouped.Count == 0, DisplayAddToWishlist = p.Grouped.Count == 0
         };
 
         object Details(Product p, Customer c) => new
         {
-            p.Id, p.Name, p.SeName, p.ShortDescription, p.FullDescription, p.Sku, StockAvailability = Stock(p), IsRental = p.Rental, IsFreeShipping = p.FreeShipping,
+            p.Id, p.Name, p.SeName, p.ShortDescription, p.FullDescription, StockAvailability = Stock(p), IsRental = p.Rental, IsFreeShipping = p.FreeShipping,
             Settings.FreeShippingNotificationEnabled, Settings.EmailAFriendEnabled,
-            DefaultPictureModel = Pic(p.Pictures.FirstOrDefault(), "Picture of " + p.Name),
-            PictureModels = p.Pictures.Select(x => Pic(x, "Picture of " + p.Name)).ToList(),
+            DefaultPictureModel = Pic(p.Pictures.FirstOrDefault()),
+            PictureModels = p.Pictures.Select(Pic).ToList(),
             ProductPrice = PriceModel(p, c),
             AddToCart = new { EnteredQuantity = 1, DisableBuyButton = p.Grouped.Count > 0 || p.Stock == 0, DisableWishlistButton = p.Grouped.Count > 0 },
             GiftCard = new { IsGiftCard = p.GiftCard != null, GiftCardType = p.GiftCard },
             ProductAttributes = p.Attributes.Select(a => new
             {
-                a.Id, ProductId = p.Id, ProductAttributeId = a.Id, a.Name, Description = (string)null, a.TextPrompt, IsRequired = a.Required,
+                a.Id, a.Name, a.TextPrompt,
                 AttributeControlType = a.ControlType,
                 Values = a.Values.Select(v => new { v.Id, v.Name, ColorSquaresRgb = v.Rgb, PriceAdjustment = v.PriceAdjustment == 0 ? null : "+" + Fmt(v.PriceAdjustment, c), IsPreSelected = v.PreSelected }).ToList()
             }).ToList(),
             ProductSpecifications = p.SpecOptionIds.Select(SpecOf).Where(x => x.s != null)
-                .Select(x => new { SpecificationAttributeId = x.s.Id, SpecificationAttributeName = x.s.Name, ValueRaw = x.o.Name }).ToList(),
+                .Select(x => new { SpecificationAttributeName = x.s.Name, ValueRaw = x.o.Name }).ToList(),
             TierPrices = p.TierPrices.Select(t => new { Price = Fmt(t.Price, c), t.Quantity }).ToList(),
             ProductReviewOverview = ReviewOverview(p),
             Manufacturers = ManName(p) == null ? new List<string>() : new List<string> { ManName(p) },
@@ -337,7 +337,7 @@ namespace StoreApi
                 var p = P(i.ProductId); var u = Unit(i, p);
                 return new
                 {
-                    i.Id, ProductId = p.Id, ProductName = p.Name, Picture = Pic(p.Pictures.FirstOrDefault(), "Picture of " + p.Name), UnitPrice = Fmt(u, c), SubTotal = Fmt(u * i.Quantity, c),
+                    i.Id, ProductId = p.Id, ProductName = p.Name, Picture = Pic(p.Pictures.FirstOrDefault()), UnitPrice = Fmt(u, c), SubTotal = Fmt(u * i.Quantity, c),
                     i.Quantity, AllowedQuantities = new object[0], AttributeInfo = Info(i, p, x => Fmt(x, c)), Warnings = Warnings(i, p)
                 };
             }).ToList()
@@ -484,7 +484,7 @@ namespace StoreApi
                 CountryName = Countries.FirstOrDefault(x => x.Id == d.CountryId)?.Name, s.StateProvinceEnabled, d.StateProvinceName, s.CityEnabled, s.CityRequired, d.City,
                 s.StreetAddressEnabled, s.StreetAddressRequired, d.Address1, s.StreetAddress2Enabled, s.StreetAddress2Required, d.Address2,
                 s.ZipPostalCodeEnabled, s.ZipPostalCodeRequired, d.ZipPostalCode, s.PhoneEnabled, s.PhoneRequired, d.PhoneNumber, s.FaxEnabled, s.FaxRequired, d.FaxNumber,
-                AvailableCountries = Countries.Select(x => new { Text = x.Name, Value = x.Id.ToString(), Selected = x.Id == d.CountryId }).ToList()
+                AvailableCountries = Countries.Select(x => new { Text = x.Name, Value = x.Id.ToString() }).ToList()
             };
         }
 
@@ -526,7 +526,7 @@ namespace StoreApi
         object OrderOut(Order o) => new
         {
             o.Id, CustomOrderNumber = o.Id.ToString(), OrderStatus = o.Status, o.CreatedOn,
-            Items = o.Lines.Select(l => new { l.Id, l.ProductId, ProductName = P(l.ProductId)?.Name, l.AttributeInfo, UnitPrice = OF(o, l.UnitPrice), l.Quantity, SubTotal = OF(o, l.UnitPrice * l.Quantity) }).ToList(),
+            Items = o.Lines.Select(l => new { l.Id, ProductName = P(l.ProductId)?.Name, l.AttributeInfo, UnitPrice = OF(o, l.UnitPrice), l.Quantity, SubTotal = OF(o, l.UnitPrice * l.Quantity) }).ToList(),
             OrderSubtotal = OF(o, Sub(o)), OrderTotalDiscount = o.Discount > 0 ? OF(o, -o.Discount) : null, OrderTotal = OF(o, Sub(o) - o.Discount)
         };
         #endregion
@@ -560,8 +560,8 @@ namespace StoreApi
                     return Ok(new
                     {
                         FirstName = "", LastName = "", Email = "", Password = (string)null, ConfirmPassword = (string)null, Settings.GenderEnabled, Gender = (string)null,
-                        Settings.DateOfBirthEnabled, DateOfBirthRequired = false, DateOfBirthDay = (int?)null, DateOfBirthMonth = (int?)null, DateOfBirthYear = (int?)null,
-                        CompanyEnabled = Settings.CustomerCompanyEnabled, CompanyRequired = false, Company = (string)null, PhoneEnabled = Settings.CustomerPhoneEnabled, PhoneRequired = false, Phone = (string)null, Settings.NewsletterEnabled, Newsletter = false
+                        Settings.DateOfBirthEnabled, DateOfBirthDay = (int?)null, DateOfBirthMonth = (int?)null, DateOfBirthYear = (int?)null,
+                        CompanyEnabled = Settings.CustomerCompanyEnabled, Company = (string)null, PhoneEnabled = Settings.CustomerPhoneEnabled, Phone = (string)null, Settings.NewsletterEnabled, Newsletter = false
                     });
                 case "Default.Register": return Register(c, b?["register"]);
                 case "Default.PasswordRecovery":

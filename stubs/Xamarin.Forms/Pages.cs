@@ -250,19 +250,17 @@ namespace Xamarin.Forms
 
     public class Application : Element
     {
-        static Dictionary<string, object> s_saved = new Dictionary<string, object>();
         Page _mainPage;
         internal readonly List<Page> ModalPages = new List<Page>();
 
         public Application()
         {
-            Properties = new Dictionary<string, object>(s_saved);
+            Properties = new Dictionary<string, object>();
             Current = this;
         }
 
         public static Application Current { get; set; }
 
-        // kept by the device between runs of the app once saved (SavePropertiesAsync)
         public IDictionary<string, object> Properties { get; }
 
         public Page MainPage
@@ -280,12 +278,6 @@ namespace Xamarin.Forms
                 value?.SendAppearing();
                 OnPropertyChanged();
             }
-        }
-
-        public Task SavePropertiesAsync()
-        {
-            s_saved = new Dictionary<string, object>(Properties);
-            return Task.CompletedTask;
         }
     }
 }

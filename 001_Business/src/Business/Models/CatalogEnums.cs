@@ -17,19 +17,14 @@ namespace fenveVan.Models
         Checkboxes = 3,
         TextBox = 4,
         MultilineTextbox = 10,
-        Datepicker = 20,
-        FileUpload = 30,
-        ColorSquares = 40,
-        ImageSquares = 45,
-        ReadonlyCheckboxes = 50
+        ColorSquares = 40
     }
 
     public enum UserRegistrationType
     {
         Standard = 1,
         EmailValidation = 2,
-        AdminApproval = 3,
-        Disabled = 4
+        AdminApproval = 3
     }
 
     public static class ShoppingCartTypeModel

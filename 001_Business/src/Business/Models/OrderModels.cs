@@ -36,7 +36,6 @@ namespace fenveVan.Models
 
         public class OrderItemModel : BaseNopEntityModel
         {
-            public int ProductId { get; set; }
             public string ProductName { get; set; }
             public string AttributeInfo { get; set; }
             public string UnitPrice { get; set; }

@@ -4,7 +4,5 @@ namespace fenveVan.Models
     {
         public string ImageUrl { get; set; }
         public string FullSizeImageUrl { get; set; }
-        public string Title { get; set; }
-        public string AlternateText { get; set; }
     }
 }

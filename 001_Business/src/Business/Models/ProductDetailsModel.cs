@@ -21,7 +21,6 @@ namespace fenveVan.Models
         public string SeName { get; set; }
         public string ShortDescription { get; set; }
         public string FullDescription { get; set; }
-        public string Sku { get; set; }
         public string StockAvailability { get; set; }
         public bool IsRental { get; set; }
         public bool IsFreeShipping { get; set; }
@@ -50,12 +49,8 @@ namespace fenveVan.Models
             {
                 Values = new List<ProductAttributeValueModel>();
             }
-            public int ProductId { get; set; }
-            public int ProductAttributeId { get; set; }
             public string Name { get; set; }
-            public string Description { get; set; }
             public string TextPrompt { get; set; }
-            public bool IsRequired { get; set; }
             public AttributeControlType AttributeControlType { get; set; }
             public IList<ProductAttributeValueModel> Values { get; set; }
         }
@@ -71,7 +66,6 @@ namespace fenveVan.Models
 
     public class ProductSpecificationModel
     {
-        public int SpecificationAttributeId { get; set; }
         public string SpecificationAttributeName { get; set; }
         public string ValueRaw { get; set; }
     }

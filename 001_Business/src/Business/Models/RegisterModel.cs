@@ -15,17 +15,14 @@ namespace fenveVan.Models
         public string Gender { get; set; }
 
         public bool DateOfBirthEnabled { get; set; }
-        public bool DateOfBirthRequired { get; set; }
         public int? DateOfBirthDay { get; set; }
         public int? DateOfBirthMonth { get; set; }
         public int? DateOfBirthYear { get; set; }
 
         public bool CompanyEnabled { get; set; }
-        public bool CompanyRequired { get; set; }
         public string Company { get; set; }
 
         public bool PhoneEnabled { get; set; }
-        public bool PhoneRequired { get; set; }
         public string Phone { get; set; }
 
         public bool NewsletterEnabled { get; set; }

@@ -4,6 +4,5 @@ namespace fenveVan.Models
     {
         public string Text { get; set; }
         public string Value { get; set; }
-        public bool Selected { get; set; }
     }
 }

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace fenveVan.Pages
 {
-    public class AddReviewPopupPage : PopupPage
+    class AddReviewPopupPage : PopupPage
     {
         #region Fields
 

@@ -8,7 +8,7 @@ using Xamarin.Forms;
 
 namespace fenveVan.Pages
 {
-    public class ProductAttributesPopupPage : PopupPage
+    class ProductAttributesPopupPage : PopupPage
     {
         #region Fields
 
@@ -131,7 +131,7 @@ namespace fenveVan.Pages
                         continue;
                 }
                 productAttributes.Add(new Tuple<List<Tuple<View, string>>, AttributeControlType, string>(views, attribute.AttributeControlType, attribute.Id.ToString()));
-                addSectionLabel(attribute.IsRequired ? attribute.Name + " *" : attribute.Name);
+                addSectionLabel(attribute.Name);
                 if (!string.IsNullOrEmpty(attribute.TextPrompt))
                 {
                     section.Children.Insert(0, new Label { Text = attribute.TextPrompt, TextColor = Color.Gray });

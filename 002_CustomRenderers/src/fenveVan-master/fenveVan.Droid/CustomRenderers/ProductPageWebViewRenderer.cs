@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using Android.Content;
-using Android.Runtime;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;

@@ -115,7 +115,7 @@ namespace fenveVan.Pages
         {
             Entry entry = new Entry
             {
-                Placeholder = strings.get(placeholder) + (required ? " *" : ""),
+                Placeholder = strings.get(placeholder),
                 Keyboard = keyboard,
                 Text = text
             };
