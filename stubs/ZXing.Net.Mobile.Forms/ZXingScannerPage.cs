@@ -13,13 +13,12 @@ namespace ZXing.Net.Mobile.Forms
 
         public event ScanResultDelegate OnScanResult;
 
-        // handle: a camera frame (one luminance byte per pixel, row by row); returns what was found, or null
-        public Result SendFrame(byte[] luminance, int width, int height)
+        // handle: a camera frame (one luminance byte per pixel, row by row)
+        public void SendFrame(byte[] luminance, int width, int height)
         {
             Result result;
             lock (Reader) result = Reader.Decode(new PlanarYUVLuminanceSource(luminance, width, height, 0, 0, width, height, false));
             if (result != null) OnScanResult?.Invoke(result);
-            return result;
         }
     }
 }
