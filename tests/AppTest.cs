@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using FFImageLoading.Forms;
@@ -115,6 +116,23 @@ namespace fenveVan.Tests
                 Thread.Sleep(20);
             }
             Assert.Fail("timed out waiting for " + what);
+        }
+
+        // Waits for a page that loads in the background to replace its activity indicator.
+        protected static T Loaded<T>(T page) where T : ContentPage
+        {
+            Until(() => !(page.Content is CustomizedActivityIndicator), page.GetType().Name + " loaded");
+            return page;
+        }
+
+        // A user opens a page while the store holds its answers back: the page is on screen at once with its indicator.
+        protected void WhileStoreWaits(Action open)
+        {
+            lock (Store)
+            {
+                Assert.True(Task.Run(() => { SynchronizationContext.SetSynchronizationContext(ui); open(); }).Wait(3000), "the app waited for the store");
+                Assert.IsType<CustomizedActivityIndicator>(((ContentPage)Top).Content);
+            }
         }
 
         // Every element below root: page content, layouts, cells of lists.

@@ -36,7 +36,7 @@ namespace fenveVan.Tests
         ProductPage OpenProduct(string name, params string[] path)
         {
             Open((ProductsPage)Browse(path), name);
-            return (ProductPage)Top;
+            return Loaded((ProductPage)Top);
         }
 
         Store.Customer Me => Store.CustomerByToken(WebApiServices.Token);
@@ -91,10 +91,11 @@ namespace fenveVan.Tests
             Assert.Equal(new[] { "Laptop Pro 15", "USB Cable" }, Names(page));
             var row = (ProductListCell)lv.GetCells()[0];
             Assert.True(Has(row, "Laptop Pro 15") && Has(row, "Acme") && Has(row, "$1,200.00"));
+            row.BindingContext = null; // the list recycles the row
 
             Tap(Icon(page, "square.png"));
             lv = List(page);
-            Assert.IsType<ProductGridCell>(lv.GetCells()[1]);
+            Assert.IsType<ProductGridCell>(lv.GetCells()[1]).BindingContext = null;
             Assert.Equal(new[] { "Laptop Pro 15", "USB Cable" }, Names(page));
             Tap(Icon(page, "list.png"));
             Assert.IsType<ProductListCell>(List(page).GetCells()[0]);
@@ -106,7 +107,7 @@ namespace fenveVan.Tests
             Assert.False(lv.IsRefreshing);
 
             Open(page, "USB Cable");
-            var product = Assert.IsType<ProductPage>(Top);
+            var product = Loaded(Assert.IsType<ProductPage>(Top));
             Assert.True(Has(product, "USB Cable") && Has(product, "5 in stock"));
         }
 
@@ -227,6 +228,12 @@ namespace fenveVan.Tests
             Assert.Equal(new[] { "Smartphone X" }, Search(Main, "camera", s => Check(s, "xamarin.searchinproductdescriptions")));
             Assert.Equal(new[] { "Smartphone X", "Smartphone Mini" }, Search(Main, "o", s => Check(s, "xamarin.searchonlynewproducts")));
             Assert.Equal(new[] { "Smartphone Mini" }, Search(Main, "smartphone", s => Pick(s, 1, "Globex")));
+            Main.ToolbarItems[0].Activate();
+            var keyboard = TopPopup<SearchPage>();
+            Find<SearchBar>(keyboard).Text = "smartphone";
+            Pick(keyboard, 1, "Globex");
+            Find<SearchBar>(keyboard).SearchCommand.Execute(null); // the keyboard's search key
+            Assert.Equal(new[] { "Smartphone Mini" }, Names((ProductsPage)Top));
             var inElectronics = Search(Main, "o", s => Pick(s, 0, "Electronics"));
             Assert.Equal(new[] { "Smartphone X", "Smartphone Mini", "Laptop Pro 15" }, inElectronics);
             Assert.Equal("Electronics", Top.Title);
@@ -287,19 +294,22 @@ namespace fenveVan.Tests
         [Fact]
         public void Grouped_product_lists_its_associated_products_and_unknown_id_is_not_found()
         {
+            Store.Reviews.Add(new Store.Review { Id = 4, ProductId = 8, CustomerName = "Jane Doe", Title = "Gripping", ReviewText = "Read it twice.", Rating = 4 });
             var list = (ProductsPage)Browse("Books");
             Open(list, "Book Bundle");
-            var page = (ProductPage)Top;
+            var page = Loaded((ProductPage)Top);
             var associated = List(page).GetCells();
             Assert.Equal(new[] { "Novel A", "Novel B" }, associated.Select(c => ((ProductOverviewMobileModel)c.BindingContext).Name));
             Assert.True(Has(associated[1], "$15.00"));
+            Assert.Equal(4, Find<RatingBar>(associated[0]).Rating);
+            associated[0].BindingContext = null; // the list recycles the row
             Assert.True(Has(page, Text("xamarin.associatedproducts") + ":"));
             Assert.Null(All(page).OfType<CachedImage>().FirstOrDefault(i => File(i.Source) == "addToCartCircleBorderGreen.png"));
 
             Nav.PopAsync();
             Store.Products.RemoveAll(p => p.Name == "Book Bundle");
             Open(list, "Book Bundle");
-            Assert.Equal(Text("xamarin.notfound"), ((Label)((ProductPage)Top).Content).Text);
+            Assert.Equal(Text("xamarin.notfound"), ((Label)Loaded((ProductPage)Top).Content).Text);
         }
 
         [Fact]

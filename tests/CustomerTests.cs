@@ -81,7 +81,7 @@ namespace fenveVan.Tests
             Assert.Equal("Ann Lee", HamburgerPage.usernameLabel.Text);
             Assert.False(HamburgerPage.loginButton.IsVisible);
             Tap(HamburgerPage.myAccountLabel);
-            Label(Assert.IsType<AccountPage>(Top), "Ann Lee");
+            Label(Loaded(Assert.IsType<AccountPage>(Top)), "Ann Lee");
             Label(Top, "ann@shop.example");
             Assert.Same(Store.Customers.Single(c => c.Email == "ann@shop.example"), Store.CustomerByToken(WebApiServices.Token));
         }
@@ -120,7 +120,7 @@ namespace fenveVan.Tests
                 Assert.Equal("Mia Wong", HamburgerPage.usernameLabel.Text);
                 Assert.Same(Store.Customers.Single(c => c.FacebookId == "fb42"), Store.CustomerByToken(WebApiServices.Token));
                 Tap(HamburgerPage.myAccountLabel);
-                Label(Assert.IsType<AccountPage>(Top), "mia@fb.example");
+                Label(Loaded(Assert.IsType<AccountPage>(Top)), "mia@fb.example");
                 ClickFacebook(Top);
                 Assert.Same(Main, Top);
                 AssertGuest();
@@ -175,8 +175,8 @@ namespace fenveVan.Tests
         {
             Launch();
             LogIn();
-            Tap(HamburgerPage.myAccountLabel);
-            var account = Assert.IsType<AccountPage>(Top);
+            WhileStoreWaits(() => Tap(HamburgerPage.myAccountLabel));
+            var account = Loaded(Assert.IsType<AccountPage>(Top));
             Label(account, "John Smith");
             Label(account, "john@shop.example");
             Label(account, "1 Main Street");
@@ -185,7 +185,7 @@ namespace fenveVan.Tests
             Type(Assert.IsType<CustomerInfoEditPage>(Top), "xamarin.firstname", "Johnny");
             Button(Top, Text("xamarin.save")).SendClicked();
             Assert.Same(account, Top);
-            Label(account, "Johnny Smith");
+            Label(Loaded(account), "Johnny Smith");
             Assert.Equal("Johnny Smith", HamburgerPage.usernameLabel.Text);
 
             Tap(Label(account, Text("xamarin.addnewaddress")));
@@ -195,7 +195,7 @@ namespace fenveVan.Tests
             Find<Picker>(edit).SelectedIndex = 1;
             Button(edit, Text("xamarin.save")).SendClicked();
             Assert.Same(account, Top);
-            Label(account, "2 Hauptstrasse");
+            Label(Loaded(account), "2 Hauptstrasse");
             var john = Store.Customers.Single(c => c.Id == 1);
             var added = john.Addresses.Single(a => a.Address1 == "2 Hauptstrasse");
             Assert.Equal(2, added.CountryId);
@@ -208,7 +208,7 @@ namespace fenveVan.Tests
             Assert.Equal("Hamburg", added.City);
             Assert.Equal(2, john.Addresses.Count);
 
-            frame = (Frame)Label(account, "2 Hauptstrasse").Parent.Parent.Parent;
+            frame = (Frame)Label(Loaded(account), "2 Hauptstrasse").Parent.Parent.Parent;
             Tap(Find<FFImageLoading.Forms.CachedImage>(frame, i => i.Source is FileImageSource f && f.File == "deleteDark.png"));
             Assert.Equal(Text("xamarin.areyousure"), LastDialog.Message);
             Assert.False(frame.IsVisible);
@@ -226,7 +226,7 @@ namespace fenveVan.Tests
             Launch();
             LogIn();
             Tap(HamburgerPage.myAccountLabel);
-            var account = Top;
+            var account = Loaded((AccountPage)Top);
             Tap(Label(account, "john@shop.example"));
             var info = Top;
             Type(info, "xamarin.email", "not-an-email");
@@ -235,7 +235,7 @@ namespace fenveVan.Tests
             Assert.Same(info, Top);
             Assert.Equal("john@shop.example", Store.Customers.Single(c => c.Id == 1).Email);
             Nav.PopAsync();
-            Tap(Label(account, Text("xamarin.addnewaddress")));
+            Tap(Label(Loaded(account), Text("xamarin.addnewaddress")));
             var edit = Top;
             Type(edit, "xamarin.firstname", "Jo");
             Button(edit, Text("xamarin.save")).SendClicked();
@@ -249,8 +249,8 @@ namespace fenveVan.Tests
         {
             Launch();
             LogIn();
-            Tap(HamburgerPage.myOrdersLabel);
-            var orders = Assert.IsType<OrdersPage>(Top);
+            WhileStoreWaits(() => Tap(HamburgerPage.myOrdersLabel));
+            var orders = Loaded(Assert.IsType<OrdersPage>(Top));
             var cell = Find<ViewCell>(orders);
             Label(cell, Text("xamarin.ordernumber") + ": 1");
             Label(cell, Text("xamarin.orderstatus") + ": Complete");

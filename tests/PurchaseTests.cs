@@ -33,7 +33,7 @@ namespace fenveVan.Tests
             c.Position = c.ItemsSource.Cast<ProductOverviewMobileModel>().ToList().FindIndex(p => p.Name == name);
             Tap(c.GetViews()[c.Position]);
             Until(() => Top is ProductPage && Top.Title == name, "product page " + name);
-            return (ProductPage)Top;
+            return Loaded((ProductPage)Top);
         }
 
         // Categories tab, then a category at each level, ending on its product list.
@@ -56,7 +56,7 @@ namespace fenveVan.Tests
             Until(() => lv.ItemsSource.Cast<ProductOverviewMobileModel>().Any(p => p.Name == name), "listed " + name);
             lv.SelectedItem = Named<ProductOverviewMobileModel>(lv.ItemsSource, p => p.Name, name);
             Until(() => Top is ProductPage, "product page " + name);
-            return (ProductPage)Top;
+            return Loaded((ProductPage)Top);
         }
 
         // lines the store already holds for the app's customer
@@ -291,6 +291,7 @@ namespace fenveVan.Tests
                 Assert.IsType(page, Top);
                 if (answer == "xamarin.register") Assert.Equal(Text("xamarin.register"), Top.Title);
                 Nav.PopAsync().Wait();
+                Loaded(cart);
             }
             Dialogs.Answer = d => Text("xamarin.back");
             Button(cart, Text("xamarin.checkout")).SendClicked();
@@ -367,7 +368,7 @@ namespace fenveVan.Tests
             Box(Line(wl, "Smartphone X")).IsChecked = false;
             wl.ToolbarItems[1].Activate();
             Assert.Equal(new[] { (1, 2), (10, 1) }, Me.Cart.Select(i => (i.ProductId, i.Type)));
-            var cart = (CartPage)Top;
+            var cart = Loaded((CartPage)Top);
             Assert.Equal(2, Nav.Navigation.NavigationStack.Count);
             Line(cart, "USB Cable");
         }

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -63,11 +64,12 @@ namespace fenveVan.Tests
             Launch();
             var page = Assert.IsType<NoInternetPage>(Application.Current.MainPage);
             Button(page, "Try again").SendClicked();
+            Button(Loaded(page), "Try again");
             Assert.Same(page, Application.Current.MainPage);
 
             CrossConnectivity.Current.IsConnected = true;
             Button(page, "Try again").SendClicked();
-            Assert.Same(App.masterDetailPage, Application.Current.MainPage);
+            Until(() => Application.Current.MainPage == App.masterDetailPage, "menu");
             Assert.Equal(new[] { "News", "Home", "Categories", "Brands" }, Main.Children.Select(p => p.Title));
             Until(() => Names(HomePage.homePageCategoriesCarousel.ItemsSource).Contains("Electronics"), "home page");
         }
@@ -79,11 +81,13 @@ namespace fenveVan.Tests
             Launch();
             var page = Assert.IsType<NoInternetPage>(Application.Current.MainPage);
             Label(page, Text("xamarin.storeunavailable"));
+            Button(page, "Try again").SendClicked();
+            Button(Loaded(page), "Try again");
 
             IniProperties.Api_URL = Server.Url;
             Store.Version = "9.99";
             Button(page, "Try again").SendClicked();
-            Assert.IsType<UpdateMePage>(Application.Current.MainPage);
+            Until(() => Application.Current.MainPage is UpdateMePage, "update page");
 
             Launch();
             Assert.IsType<UpdateMePage>(Application.Current.MainPage);
@@ -117,6 +121,18 @@ namespace fenveVan.Tests
             mans.Position = 1;
             Tap(NameLabel(mans.GetViews()[1]));
             Until(() => Listed(Opened<ProductsPage>("Globex")).SequenceEqual(new[] { "Smartphone Mini", "Camping Tent", "USB Cable" }), "brand products");
+            Back();
+
+            // items still loading (the placeholders) open nothing
+            cats.ItemsSource = new ObservableCollection<Category> { new Category { IsPlaceHolder = true, Name = " " } };
+            products.ItemsSource = new ObservableCollection<ProductOverviewMobileModel> { new ProductOverviewMobileModel { IsPlaceHolder = true, Name = " " } };
+            mans.ItemsSource = new ObservableCollection<ManufacturerModel> { new ManufacturerModel { IsPlaceHolder = true, Name = " " } };
+            foreach (var carousel in new[] { cats, products, mans })
+            {
+                carousel.Position = 0;
+                Tap(carousel.GetViews()[0]);
+            }
+            Assert.IsType<MainPage>(Top);
         }
 
         [Fact]
@@ -194,7 +210,7 @@ namespace fenveVan.Tests
             Follow(news, newsRenderer);
 
             newsRenderer.Control.SendUrl("http://myNavigation;Product;1;Smartphone%20X");
-            var product = Opened<ProductPage>("Smartphone X");
+            var product = Loaded(Opened<ProductPage>("Smartphone X"));
             var description = Find<ProductPageWebView>(product);
             var descriptionRenderer = Assert.IsType<ProductPageWebViewRenderer>(Platform.CreateRendererWithContext(description, Forms.Context));
             Back();

@@ -37,20 +37,7 @@ namespace fenveVan.Pages
             sb.CancelButtonColor = Color.FromRgb(IniProperties.tintColor.Item1, IniProperties.tintColor.Item2, IniProperties.tintColor.Item3);
 
             sb.Placeholder = strings.get("xamarin.searchin") + " " + strings.get("xamarin.store") + "...";
-            sb.SearchCommand = new Command(() => {
-                if (!String.IsNullOrEmpty(sb.Text))
-                {
-                    Navigation.PopPopupAsync();
-
-                    if (!string.IsNullOrEmpty(sb.Text))
-                    {
-                        root.Navigation.PushAsync(new ProductsPage(new Category { Name = strings.get("xamarin.store"), Id = 0 }, 20, 0, sb.Text, 0, false, false));
-                    }
-                }else
-                {
-                    DisplayAlert("", strings.get("xamarin.pleaseenterkeyword"), strings.get("xamarin.ok"));
-                }
-            });
+            sb.SearchCommand = new Command(() => SearchButton_Clicked(sb, EventArgs.Empty));
             sb.CancelButtonColor = Color.FromRgb(IniProperties.tintColor.Item1, IniProperties.tintColor.Item2, IniProperties.tintColor.Item3);
 
             wrapper.Children.Add(sb);

@@ -17,7 +17,7 @@ namespace fenveVan.Pages
 
         protected override void OnAppearing()
         {
-            base.OnBindingContextChanged();
+            base.OnAppearing();
         }
         public ProductListCell()
         {
@@ -169,7 +169,7 @@ namespace fenveVan.Pages
             ratingBar.HorizontalOptions = LayoutOptions.Start;
             ratingBar.VerticalOptions = LayoutOptions.Center;
             ratingBar.IsEnabled = false;
-            ratingBar.PropertyChanging += RatingBar_PropertyChanging;
+            ratingBar.PropertyChanged += RatingBar_PropertyChanged;
 
             StackLayout ratingStackLayout = new StackLayout()
             {
@@ -205,7 +205,7 @@ namespace fenveVan.Pages
             View = wrapFrame;
         }
 
-        private void RatingBar_PropertyChanging(object sender, PropertyChangingEventArgs e)
+        private void RatingBar_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Rating")
             {
@@ -222,6 +222,8 @@ namespace fenveVan.Pages
         {
             base.OnBindingContextChanged();
             var item = BindingContext as ProductOverviewMobileModel;
+            if (item == null)
+                return;
 
             // listView activity indicator
             ratingBar.IsVisible = !item.IsPlaceHolder;

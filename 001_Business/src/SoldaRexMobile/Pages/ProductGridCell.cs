@@ -111,7 +111,7 @@ namespace fenveVan.Pages
             ratingBar.HorizontalOptions = LayoutOptions.Start;
 
             ratingBar.SetBinding(RatingBar.RatingProperty, "ReviewOverviewModel.RatingSum");
-            ratingBar.PropertyChanging += RatingBar_PropertyChanging;
+            ratingBar.PropertyChanged += RatingBar_PropertyChanged;
 
             StackLayout stackLayout;
             stackLayout = new StackLayout
@@ -191,14 +191,14 @@ namespace fenveVan.Pages
             this.View = cell;
         }
 
-        private void RatingBar_PropertyChanging
-            (object sender, PropertyChangingEventArgs e)
+        private void RatingBar_PropertyChanged
+            (object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Rating")
             {
                 OnPropertyChanged("Rating");
                 var product = this.BindingContext as ProductOverviewMobileModel;
-                if (product.ReviewOverviewModel != null)
+                if (product?.ReviewOverviewModel != null)
                     ratingBar.Rating = product.ReviewOverviewModel.RatingSum;
             }
         }
@@ -207,6 +207,8 @@ namespace fenveVan.Pages
         {
             base.OnBindingContextChanged();
             var item = this.BindingContext as ProductOverviewMobileModel;
+            if (item == null)
+                return;
 
             ratingBar.IsVisible = ratingLabel.IsVisible = !item.IsPlaceHolder;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace fenveVan.Pages
@@ -17,38 +18,41 @@ namespace fenveVan.Pages
 
 			this.Content = new CustomizedActivityIndicator();
 
-			Xamarin.Forms.StackLayout stackLayout = new Xamarin.Forms.StackLayout();
-
-			ordersList = WebApiServices.getOrders();
-
-			if (ordersList.Orders.Count > 0)
+			Task.Run(() =>
 			{
-				var list = new ListView
+				Xamarin.Forms.StackLayout stackLayout = new Xamarin.Forms.StackLayout();
+
+				ordersList = WebApiServices.getOrders();
+
+				if (ordersList.Orders.Count > 0)
 				{
-					Footer = ""
-				};
+					var list = new ListView
+					{
+						Footer = ""
+					};
 
-				list.ItemTemplate = new Xamarin.Forms.DataTemplate(typeof(OrderCell));
-				list.ItemsSource = ordersList.Orders;
-				list.HasUnevenRows = true;
-				list.ItemSelected += List_ItemSelected;
-				list.SeparatorVisibility = Xamarin.Forms.SeparatorVisibility.None;
-				list.BackgroundColor = Color.FromHex("#e6e6e6");
+					list.ItemTemplate = new Xamarin.Forms.DataTemplate(typeof(OrderCell));
+					list.ItemsSource = ordersList.Orders;
+					list.HasUnevenRows = true;
+					list.ItemSelected += List_ItemSelected;
+					list.SeparatorVisibility = Xamarin.Forms.SeparatorVisibility.None;
+					list.BackgroundColor = Color.FromHex("#e6e6e6");
 
-				stackLayout.Children.Add(list);
+					stackLayout.Children.Add(list);
 
-				Device.BeginInvokeOnMainThread(() => this.Content = list);
-			}
-			else
-			{
-				Xamarin.Forms.Label noOrdersLabel = new Xamarin.Forms.Label();
-				noOrdersLabel.TextColor = Color.Black;
-				noOrdersLabel.Text = strings.get("xamarin.noorders");
-				noOrdersLabel.FontSize = 18;
-				noOrdersLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
-				noOrdersLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
-				Device.BeginInvokeOnMainThread(() => this.Content = noOrdersLabel);
-			}
+					Device.BeginInvokeOnMainThread(() => this.Content = list);
+				}
+				else
+				{
+					Xamarin.Forms.Label noOrdersLabel = new Xamarin.Forms.Label();
+					noOrdersLabel.TextColor = Color.Black;
+					noOrdersLabel.Text = strings.get("xamarin.noorders");
+					noOrdersLabel.FontSize = 18;
+					noOrdersLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
+					noOrdersLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
+					Device.BeginInvokeOnMainThread(() => this.Content = noOrdersLabel);
+				}
+			});
 		}
 
 		void List_ItemSelected(object sender, SelectedItemChangedEventArgs e)

@@ -3,6 +3,7 @@ using fenveVan.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace fenveVan.Pages
@@ -39,113 +40,116 @@ namespace fenveVan.Pages
         {
             Content = new CustomizedActivityIndicator();
 
-            framesList = new List<Frame>();
-            warningsExists = false;
-
-            bool enabled = true;
-            shoppingCartModel = new ShoppingCartModel();
-            try
+            Task.Run(() =>
             {
-                shoppingCartModel = WebApiServices.getShoppingCartItems();
-            }
-            catch (Exception)
-            {
-                enabled = false;
-            }
+                framesList = new List<Frame>();
+                warningsExists = false;
 
-            StackLayout wrapper = new StackLayout();
-            wrapper.Spacing = 0;
+                bool enabled = true;
+                shoppingCartModel = new ShoppingCartModel();
+                try
+                {
+                    shoppingCartModel = WebApiServices.getShoppingCartItems();
+                }
+                catch (Exception)
+                {
+                    enabled = false;
+                }
 
-            ScrollView scrollView = new ScrollView();
-            StackLayout items = new StackLayout();
-            items.Padding = 5;
+                StackLayout wrapper = new StackLayout();
+                wrapper.Spacing = 0;
 
-            items.VerticalOptions = LayoutOptions.Start;
+                ScrollView scrollView = new ScrollView();
+                StackLayout items = new StackLayout();
+                items.Padding = 5;
 
-            foreach (var item in shoppingCartModel.Items)
-            {
-                Frame frame = new Frame();
-                frame.Padding = 5;
-                frame.BackgroundColor = Color.White;
-                frame.HorizontalOptions = LayoutOptions.Fill;
-                frame.Content = createShoppingCartItemCell(item);
-                items.Children.Add(frame);
-                framesList.Add(frame);
-            }
+                items.VerticalOptions = LayoutOptions.Start;
 
-            //footer
-            Grid footerLayout = new Grid();
-            footerLayout.BackgroundColor = Color.FromHex("#f9f9f9");
+                foreach (var item in shoppingCartModel.Items)
+                {
+                    Frame frame = new Frame();
+                    frame.Padding = 5;
+                    frame.BackgroundColor = Color.White;
+                    frame.HorizontalOptions = LayoutOptions.Fill;
+                    frame.Content = createShoppingCartItemCell(item);
+                    items.Children.Add(frame);
+                    framesList.Add(frame);
+                }
 
-            footerLayout.ColumnDefinitions.Add(new ColumnDefinition());
-            footerLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(150) });
-            footerLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(70) });
+                //footer
+                Grid footerLayout = new Grid();
+                footerLayout.BackgroundColor = Color.FromHex("#f9f9f9");
 
-            footerLayout.HorizontalOptions = LayoutOptions.Fill;
-            footerLayout.VerticalOptions = LayoutOptions.EndAndExpand;
+                footerLayout.ColumnDefinitions.Add(new ColumnDefinition());
+                footerLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(150) });
+                footerLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(70) });
 
-            checkoutButton = new BorderButton();
-            checkoutButton.Text = strings.get("xamarin.checkout");
+                footerLayout.HorizontalOptions = LayoutOptions.Fill;
+                footerLayout.VerticalOptions = LayoutOptions.EndAndExpand;
 
-            checkoutButton.HorizontalOptions = LayoutOptions.CenterAndExpand;
-            checkoutButton.Clicked += CheckoutButton_Clicked;
-            checkoutButton.VerticalOptions = LayoutOptions.CenterAndExpand;
+                checkoutButton = new BorderButton();
+                checkoutButton.Text = strings.get("xamarin.checkout");
 
-            if (warningsExists)
-                checkoutButton.IsEnabled = false;
+                checkoutButton.HorizontalOptions = LayoutOptions.CenterAndExpand;
+                checkoutButton.Clicked += CheckoutButton_Clicked;
+                checkoutButton.VerticalOptions = LayoutOptions.CenterAndExpand;
 
-            scrollView.Content = items;
+                if (warningsExists)
+                    checkoutButton.IsEnabled = false;
 
-            emptyCartLabel = new Label();
-            emptyCartLabel.TextColor = Color.Black;
-            emptyCartLabel.Text = enabled ? strings.get("xamarin.yourshoppingcartisempty") : strings.get("xamarin.cartisdisabled");
-            emptyCartLabel.FontSize = 18;
-            emptyCartLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
-            emptyCartLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
+                scrollView.Content = items;
 
-            if (shoppingCartModel.Items.Count > 0)
-            {
-                OrderTotalsMobileModel orderTotalsMobileModel = WebApiServices.getOrderTotals();
+                emptyCartLabel = new Label();
+                emptyCartLabel.TextColor = Color.Black;
+                emptyCartLabel.Text = enabled ? strings.get("xamarin.yourshoppingcartisempty") : strings.get("xamarin.cartisdisabled");
+                emptyCartLabel.FontSize = 18;
+                emptyCartLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
+                emptyCartLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
 
-                priceTotalLabel = new Label();
-                if (!String.IsNullOrEmpty(orderTotalsMobileModel.OrderTotal))
-                    priceTotalLabel.Text = orderTotalsMobileModel.OrderTotal;
-                else
-                    priceTotalLabel.Text = orderTotalsMobileModel.SubTotal;
+                if (shoppingCartModel.Items.Count > 0)
+                {
+                    OrderTotalsMobileModel orderTotalsMobileModel = WebApiServices.getOrderTotals();
 
-                priceTotalLabel.FontSize = 20;
-                priceTotalLabel.TextColor = Color.Black;
-                priceTotalLabel.FontAttributes = FontAttributes.Bold;
+                    priceTotalLabel = new Label();
+                    if (!String.IsNullOrEmpty(orderTotalsMobileModel.OrderTotal))
+                        priceTotalLabel.Text = orderTotalsMobileModel.OrderTotal;
+                    else
+                        priceTotalLabel.Text = orderTotalsMobileModel.SubTotal;
+
+                    priceTotalLabel.FontSize = 20;
+                    priceTotalLabel.TextColor = Color.Black;
+                    priceTotalLabel.FontAttributes = FontAttributes.Bold;
 
 
-                string discount = orderTotalsMobileModel.Discount;
-                discountLabel = new Label();
-                discountLabel.Text = strings.get("xamarin.discount") + ": " + discount;
-                discountLabel.FontSize = 14;
-                discountLabel.TextColor = Color.Black;
-                discountLabel.FontAttributes = FontAttributes.Bold;
+                    string discount = orderTotalsMobileModel.Discount;
+                    discountLabel = new Label();
+                    discountLabel.Text = strings.get("xamarin.discount") + ": " + discount;
+                    discountLabel.FontSize = 14;
+                    discountLabel.TextColor = Color.Black;
+                    discountLabel.FontAttributes = FontAttributes.Bold;
 
-                StackLayout priceWrapper = new StackLayout();
-                priceWrapper.Margin = 0;
-                priceWrapper.Padding = 0;
-                priceWrapper.Spacing = 0;
-                priceWrapper.Children.Add(priceTotalLabel);
-                if (!String.IsNullOrEmpty(discount))
+                    StackLayout priceWrapper = new StackLayout();
+                    priceWrapper.Margin = 0;
+                    priceWrapper.Padding = 0;
+                    priceWrapper.Spacing = 0;
+                    priceWrapper.Children.Add(priceTotalLabel);
+                    discountLabel.IsVisible = !String.IsNullOrEmpty(discount);
                     priceWrapper.Children.Add(discountLabel);
-                priceWrapper.HorizontalOptions = LayoutOptions.End;
-                priceWrapper.VerticalOptions = LayoutOptions.Center;
-                footerLayout.Children.Add(priceWrapper, 0, 1, 0, 1);
-                footerLayout.Children.Add(checkoutButton, 1, 2, 0, 1);
+                    priceWrapper.HorizontalOptions = LayoutOptions.End;
+                    priceWrapper.VerticalOptions = LayoutOptions.Center;
+                    footerLayout.Children.Add(priceWrapper, 0, 1, 0, 1);
+                    footerLayout.Children.Add(checkoutButton, 1, 2, 0, 1);
 
-                wrapper.Children.Add(scrollView);
-                wrapper.Children.Add(footerLayout);
-            }
-            else
-            {
-                wrapper.Children.Add(emptyCartLabel);
-                checkoutButton.IsEnabled = false;
-            }
-            Device.BeginInvokeOnMainThread(() => Content = wrapper);
+                    wrapper.Children.Add(scrollView);
+                    wrapper.Children.Add(footerLayout);
+                }
+                else
+                {
+                    wrapper.Children.Add(emptyCartLabel);
+                    checkoutButton.IsEnabled = false;
+                }
+                Device.BeginInvokeOnMainThread(() => Content = wrapper);
+            });
         }
 
         private async void CheckoutButton_Clicked(object sender, EventArgs e)
@@ -175,14 +179,12 @@ namespace fenveVan.Pages
 
         private void CheckAll_Clicked(object sender, EventArgs e)
         {
+            bool check = framesList.Any(f => !((CheckboxWrapper)((Grid)f.Content).Children.Last()).IsChecked);
             if (shoppingCartModel.Items.Count > 0)
                 foreach (Frame frame in framesList)
                 {
                     Grid grid = (Grid) frame.Content;
-                    if (((CheckboxWrapper)grid.Children.Last()).IsChecked)
-                        ((CheckboxWrapper)grid.Children.Last()).IsChecked = false;
-                    else
-                        ((CheckboxWrapper)grid.Children.Last()).IsChecked = true;
+                    ((CheckboxWrapper)grid.Children.Last()).IsChecked = check;
                 }
         }
 
@@ -190,7 +192,7 @@ namespace fenveVan.Pages
         {
             if (shoppingCartModel.Items.Count > 0)
             {
-                int count = shoppingCartModel.Items.Count;
+                int count = framesList.Count(f => f.IsVisible);
                 bool sure = await DisplayAlert("", strings.get("xamarin.areyousureyouwanttodeleteselecteditems"), strings.get("xamarin.yes"), strings.get("xamarin.no"));
                 if (sure)
                 {
@@ -199,7 +201,7 @@ namespace fenveVan.Pages
                     {
                         Grid grid = (Grid)frame.Content;
 
-                        if (((CheckboxWrapper)grid.Children.Last()).IsChecked)
+                        if (frame.IsVisible && ((CheckboxWrapper)grid.Children.Last()).IsChecked)
                         {
                             WebApiServices.deleteItemFromShoppingCart(((Label)grid.Children.ElementAt(2)).Text);
                             frame.IsVisible=false;
@@ -379,7 +381,7 @@ namespace fenveVan.Pages
         void updateOrderTotals()
         {
             OrderTotalsMobileModel orderTotalsMobileModel = WebApiServices.getOrderTotals();
-            priceTotalLabel.Text = orderTotalsMobileModel.OrderTotal;
+            priceTotalLabel.Text = !String.IsNullOrEmpty(orderTotalsMobileModel.OrderTotal) ? orderTotalsMobileModel.OrderTotal : orderTotalsMobileModel.SubTotal;
             discountLabel.Text = strings.get("xamarin.discount") + ": " + orderTotalsMobileModel.Discount;
             discountLabel.IsVisible = !String.IsNullOrEmpty(orderTotalsMobileModel.Discount);
         }

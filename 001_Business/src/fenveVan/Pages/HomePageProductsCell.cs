@@ -317,7 +317,10 @@ namespace fenveVan.Pages
             HomePageProductsCarouselCell cell = (HomePageProductsCarouselCell)sender;
             var carouselView = (CarouselView.FormsPlugin.Abstractions.CarouselViewControl)cell.Parent;
             int pos = carouselView.Position;
-            Navigation.PushAsync(new ProductPage((Models.ProductOverviewMobileModel)(HomePage.homePageProductsCarousel.ItemsSource.GetItem(pos))));
+            var product = (Models.ProductOverviewMobileModel)(HomePage.homePageProductsCarousel.ItemsSource.GetItem(pos));
+            if (product.IsPlaceHolder)
+                return;
+            Navigation.PushAsync(new ProductPage(product));
         }
     }
 
@@ -402,6 +405,8 @@ namespace fenveVan.Pages
             var carouselView = (CarouselView.FormsPlugin.Abstractions.CarouselViewControl)cell.Parent;
             int pos = carouselView.Position;
             Models.Category c = (Models.Category)(HomePage.homePageCategoriesCarousel.ItemsSource.GetItem(pos));
+            if (c.IsPlaceHolder)
+                return;
             if (c.HasChildren)
             {
                 Navigation.PushAsync(new CategoriesPage(c.Name, c.Id), false);

@@ -85,7 +85,7 @@ namespace fenveVan.Pages
             foreach (var frame in framesList)
             {
                 var grid = (Grid)((Frame)frame).Content;
-                if (((CheckboxWrapper)grid.Children.Last()).IsChecked)
+                if (frame.IsVisible && ((CheckboxWrapper)grid.Children.Last()).IsChecked)
                 {
                     toCart = true;
                 }
@@ -97,7 +97,7 @@ namespace fenveVan.Pages
                     foreach (var frame in framesList)
                     {
                         var grid = (Grid)frame.Content;
-                        if (((CheckboxWrapper)grid.Children.Last()).IsChecked)
+                        if (frame.IsVisible && ((CheckboxWrapper)grid.Children.Last()).IsChecked)
                         {
                             WebApiServices.moveToCart(((Label)grid.Children.ElementAt(2)).Text);
                         }
@@ -115,11 +115,12 @@ namespace fenveVan.Pages
         {
             if (wishlistModel.Items.Count > 0)
             {
+                var check = framesList.Any(f => !((CheckboxWrapper)((Grid)f.Content).Children.Last()).IsChecked);
                 foreach (var frame in framesList)
                 {
                     var grid = (Grid)((Frame)frame).Content;
                     {
-                        ((CheckboxWrapper)grid.Children.Last()).IsChecked = !((CheckboxWrapper)grid.Children.Last()).IsChecked;
+                        ((CheckboxWrapper)grid.Children.Last()).IsChecked = check;
                     }
                 }
             }
@@ -128,14 +129,14 @@ namespace fenveVan.Pages
         {
             if (wishlistModel.Items.Count > 0)
             {
-                var count = wishlistModel.Items.Count;
+                var count = framesList.Count(f => f.IsVisible);
                 var sure = await DisplayAlert("", strings.get("xamarin.areyousureyouwanttodeleteselecteditems"), strings.get("xamarin.yes"), strings.get("xamarin.no"));
                 if (sure)
                 {
                     foreach (var frame in framesList)
                     {
                         var grid = (Grid)((Frame)frame).Content;
-                        if (((CheckboxWrapper)grid.Children.Last()).IsChecked)
+                        if (frame.IsVisible && ((CheckboxWrapper)grid.Children.Last()).IsChecked)
                         {
                             WebApiServices.deleteItemFromShoppingCart(((Label)grid.Children.ElementAt(2)).Text);
                             ((Frame)frame).IsVisible = false;

@@ -1,5 +1,6 @@
 using Plugin.Connectivity;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -51,35 +52,49 @@ namespace fenveVan.Pages
         private void TryAgainButton_Clicked(Object sender, EventArgs e)
         {
             Content = new CustomizedActivityIndicator();
-            if (!CrossConnectivity.Current.IsConnected)
+            Task.Run(() =>
             {
-                Device.BeginInvokeOnMainThread(() => Content = wrapper);
-            }
-            else
-            {
-                if (WebApiServices.getCurrentVersion() == IniProperties.CurrentVersion)
+                if (!CrossConnectivity.Current.IsConnected)
                 {
-                    object value;
-
-                    Xamarin.Forms.Application.Current.Properties.TryGetValue("LoggedIn", out value);
-                    WebApiServices.loggedIn = value != null ? (bool)value : false;
-
-                    Xamarin.Forms.Application.Current.Properties.TryGetValue("LoggedInWithFacebook", out value);
-                    WebApiServices.loggedInWithFacebook = value != null ? (bool)value : false;
-
-                    strings.LoadResourceStringsFromTxt();
-                    IniProperties.cartIconSource = "cartLight.png";
-                    IniProperties.wishlistIconSource = "heartLight.png";
-                    WebApiServices.initToken();
-                    WebApiServices.getCustomerInfo();
-
-                    Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage = App.createMasterDetailPage());
+                    Device.BeginInvokeOnMainThread(() => Content = wrapper);
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage = new UpdateMePage("Wrong version, please update application"));
+                    string version;
+                    try
+                    {
+                        version = WebApiServices.getCurrentVersion();
+                    }
+                    catch
+                    {
+                        Device.BeginInvokeOnMainThread(() => Content = wrapper);
+                        return;
+                    }
+
+                    if (version == IniProperties.CurrentVersion)
+                    {
+                        object value;
+
+                        Xamarin.Forms.Application.Current.Properties.TryGetValue("LoggedIn", out value);
+                        WebApiServices.loggedIn = value != null ? (bool)value : false;
+
+                        Xamarin.Forms.Application.Current.Properties.TryGetValue("LoggedInWithFacebook", out value);
+                        WebApiServices.loggedInWithFacebook = value != null ? (bool)value : false;
+
+                        strings.LoadResourceStringsFromTxt();
+                        IniProperties.cartIconSource = "cartLight.png";
+                        IniProperties.wishlistIconSource = "heartLight.png";
+                        WebApiServices.initToken();
+                        WebApiServices.getCustomerInfo();
+
+                        Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage = App.createMasterDetailPage());
+                    }
+                    else
+                    {
+                        Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage = new UpdateMePage("Wrong version, please update application"));
+                    }
                 }
-            }
+            });
         }
     }
 }

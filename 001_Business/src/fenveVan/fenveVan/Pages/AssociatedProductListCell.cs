@@ -183,7 +183,7 @@ namespace fenveVan.Pages
             ratingBar.HorizontalOptions = LayoutOptions.Start;
             ratingBar.VerticalOptions = LayoutOptions.Center;
             ratingBar.IsEnabled = false;
-            ratingBar.PropertyChanging += RatingBar_PropertyChanging;
+            ratingBar.PropertyChanged += RatingBar_PropertyChanged;
 
             var ratingContainer = new StackLayout() { Orientation = StackOrientation.Horizontal };
             ratingContainer.Children.Add(ratingBar);
@@ -207,7 +207,7 @@ namespace fenveVan.Pages
             View = frame;
         }
 
-        private void RatingBar_PropertyChanging(object sender, PropertyChangingEventArgs e)
+        private void RatingBar_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if(e.PropertyName=="Rating")
             {
@@ -224,6 +224,8 @@ namespace fenveVan.Pages
         {
             base.OnBindingContextChanged();
             var item = this.BindingContext as ProductOverviewMobileModel;
+            if (item == null)
+                return;
             ratingBar.IsVisible = !item.IsPlaceHolder;
             ratingLabel.IsVisible = !item.IsPlaceHolder;
             if (item.ReviewOverviewModel != null)

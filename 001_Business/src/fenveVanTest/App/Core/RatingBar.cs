@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 namespace fenveVan
@@ -12,7 +11,6 @@ namespace fenveVan
         public static readonly BindableProperty FillColorProperty = BindableProperty.Create(nameof(FillColor), typeof(Color), typeof(RatingBar), Color.Default);
         public static readonly BindableProperty ImageProperty = BindableProperty.Create(nameof(Image), typeof(string), typeof(RatingBar), null);
         public static readonly BindableProperty FilledImageProperty = BindableProperty.Create(nameof(FilledImage), typeof(string), typeof(RatingBar), null);
-        private bool ratingChanging;
 
         #endregion
 
@@ -46,31 +44,6 @@ namespace fenveVan
         {
             get { return (string)GetValue(FilledImageProperty); }
             set { SetValue(FilledImageProperty, value); }
-        }
-
-        #endregion
-
-        #region Methods
-
-        // The pages answer PropertyChanging("Rating") by setting Rating again: raise it once per change.
-        protected override void OnPropertyChanging([CallerMemberName] string propertyName = null)
-        {
-            if (propertyName != nameof(Rating))
-            {
-                base.OnPropertyChanging(propertyName);
-                return;
-            }
-            if (ratingChanging)
-                return;
-            ratingChanging = true;
-            try
-            {
-                base.OnPropertyChanging(propertyName);
-            }
-            finally
-            {
-                ratingChanging = false;
-            }
         }
 
         #endregion

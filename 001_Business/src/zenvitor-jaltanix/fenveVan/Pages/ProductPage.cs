@@ -57,25 +57,28 @@ namespace fenveVan.Pages
             ToolbarItems.Add(wishlist);
             ToolbarItems.Add(cart);
             Content = new CustomizedActivityIndicator();
-            product = WebApiServices.getProductById(product.Id.ToString());
-            if (!String.IsNullOrEmpty(product.Name))
+            Task.Run(() =>
             {
-                var scroll = setLayout();
-                Device.BeginInvokeOnMainThread(() => Content = scroll);
-            }
-               
-            else
-            {
-                var notFoundLabel = new Label()
+                product = WebApiServices.getProductById(product.Id.ToString());
+                if (!String.IsNullOrEmpty(product.Name))
                 {
-                    FontSize = 20,
-                    HorizontalOptions = LayoutOptions.CenterAndExpand,
-                    VerticalOptions = LayoutOptions.CenterAndExpand,
-                    Text = strings.get("xamarin.notfound")
-                };
+                    var scroll = setLayout();
+                    Device.BeginInvokeOnMainThread(() => Content = scroll);
+                }
+               
+                else
+                {
+                    var notFoundLabel = new Label()
+                    {
+                        FontSize = 20,
+                        HorizontalOptions = LayoutOptions.CenterAndExpand,
+                        VerticalOptions = LayoutOptions.CenterAndExpand,
+                        Text = strings.get("xamarin.notfound")
+                    };
 
-                Device.BeginInvokeOnMainThread(() => Content = notFoundLabel);
-            }
+                    Device.BeginInvokeOnMainThread(() => Content = notFoundLabel);
+                }
+            });
                 
                 
         }
@@ -272,7 +275,7 @@ namespace fenveVan.Pages
                 ratingBar.VerticalOptions = LayoutOptions.Center;
                 ratingBar.Rating = product.ProductReviewOverview.RatingSum;
                 ratingBar.IsEnabled = false;
-                ratingBar.PropertyChanging += RatingBar_PropertyChanging1;
+                ratingBar.PropertyChanged += RatingBar_PropertyChanged1;
 
                 var addToRevImg = new CachedImage()
                 {
@@ -543,12 +546,12 @@ namespace fenveVan.Pages
                     RowHeight = IniProperties.screenWidth / 3 + 20,
                     ItemTemplate = new DataTemplate(typeof(AssociatedProductsListCell)),
                     ItemsSource = products,
-                    HeightRequest = products.Count * IniProperties.screenWidth / 3 + 20 + 25,
+                    HeightRequest = products.Count * (IniProperties.screenWidth / 3 + 20) + 25,
                     SeparatorVisibility = SeparatorVisibility.None
                 };
                 listView.ItemSelected += ListView_ItemSelected;
                 innerGrid.Children.Add(label, 0, 3, 8, 9);
-                innerGrid.Children.Add(listView, 0, 3, 8, 9);
+                innerGrid.Children.Add(listView, 0, 3, 9, 10);
             }
 
             if (WebApiServices.hasRelated(product.Id))
@@ -576,13 +579,13 @@ namespace fenveVan.Pages
 
                 relatedContent.Children.Add(relatedProductsLabel);
                 relatedContent.Children.Add(relatedProductsCarousel);
-                innerGrid.Children.Add(relatedContent, 0, 3, 9, 10);
+                innerGrid.Children.Add(relatedContent, 0, 3, 10, 11);
             }
 
             return scroll;
         }
 
-        private void RatingBar_PropertyChanging1(object sender, PropertyChangingEventArgs e)
+        private void RatingBar_PropertyChanged1(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Rating")
             {
@@ -664,7 +667,7 @@ namespace fenveVan.Pages
             ratingBar.VerticalOptions = LayoutOptions.Center;
             ratingBar.Rating = review.Rating;
             ratingBar.IsEnabled = false;
-            ratingBar.PropertyChanging += RatingBar_PropertyChanging1;
+            ratingBar.PropertyChanged += RatingBar_PropertyChanged1;
 
             layout.Children.Add(ratingBar, 0, 2, 1, 2);
             var titleLabel = new Label { TextColor = Color.Black };

@@ -82,6 +82,8 @@ namespace fenveVan.Pages
             int viewCellPosition = parent.Position;
 
             ManufacturerModel clickedManufacturer = (ManufacturerModel)CarouselView.FormsPlugin.Abstractions.IEnumerableExtensions.GetItem(HomePage.homePageManufacturersCarousel.ItemsSource, viewCellPosition);
+            if (clickedManufacturer.IsPlaceHolder)
+                return;
             this.Navigation.PushAsync(new ProductsPage(new Category { Name = clickedManufacturer.Name }, 20, 0, "", int.Parse(clickedManufacturer.Id), false, false));
         }
 

@@ -38,147 +38,150 @@ namespace fenveVan.Pages
                 
                 this.Content = new CustomizedActivityIndicator();
 
-                addressModel = WebApiServices.prepareAddress().Address;
-
-                if (shouldUpdateCustomerinfo)
+                Task.Run(() =>
                 {
-                    WebApiServices.getCustomerInfo();
-                }
+                    addressModel = WebApiServices.prepareAddress().Address;
 
-                ScrollView scroll = new ScrollView();
-
-                StackLayout layout = new StackLayout();
-
-                Frame customerInfo = new Frame
-                {
-                    Padding = 0,
-                    Margin = 5,
-                    BackgroundColor = Color.White
-                };
-
-                TapGestureRecognizer tgr = new TapGestureRecognizer();
-                tgr.Tapped += Tgr_Tapped;
-
-                StackLayout fs = new StackLayout
-                {
-                    Margin = 5,
-                    Padding = 0,
-                    Spacing = 0,
-                    HeightRequest = 150
-                };
-
-                fs.GestureRecognizers.Add(tgr);
-
-                CachedImage pencilImageForInfo = new CachedImage
-                {
-                    Source = "pencil.png",
-                    HeightRequest = 30,
-                    WidthRequest = 30,
-                    HorizontalOptions = LayoutOptions.End,
-                    VerticalOptions = LayoutOptions.Start,
-                    Margin = 5,
-                    CacheDuration = TimeSpan.FromDays(30),
-                };
-
-                pencilImageForInfo.GestureRecognizers.Add(tgr);
-
-                Label name = new Label
-                {
-                    TextColor = Color.Black,
-                    FontSize = 20,
-                    FontAttributes = FontAttributes.Bold,
-                    Text = WebApiServices.currentCustomerInfo.FirstName + " " + WebApiServices.currentCustomerInfo.LastName,
-                    HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = LayoutOptions.Start
-                };
-
-                Label email = new Label
-                {
-                    TextColor = Color.Black,
-                    FontSize = 14,
-                    Text = WebApiServices.currentCustomerInfo.Email,
-                    HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = LayoutOptions.End
-                };
-
-                fs.Children.Add(pencilImageForInfo);
-                fs.Children.Add(name);
-                fs.Children.Add(email);
-
-                customerInfo.Content = fs;
-
-                StackLayout addNewAddress = new StackLayout
-                {
-                    Orientation = StackOrientation.Horizontal,
-                };
-
-                CachedImage addImage = new CachedImage
-                {
-                    Source = "plus.png",
-                    HeightRequest = 30,
-                    WidthRequest = 30,
-                    HorizontalOptions = LayoutOptions.Start,
-                    VerticalOptions = LayoutOptions.Center,
-                    CacheDuration = TimeSpan.FromDays(30),
-                };
-
-                Label addLabel = new Label
-                {
-                    Text = strings.get("xamarin.addnewaddress"),
-                    TextColor = Color.Black,
-                    FontSize = 18,
-                    VerticalOptions = LayoutOptions.Center
-                };
-
-                addNewAddress.Children.Add(addImage);
-                addNewAddress.Children.Add(addLabel);
-
-                addNewAddress.Margin = 5;
-
-                TapGestureRecognizer addTgr = new TapGestureRecognizer();
-                addTgr.Tapped += Tgr_Tapped2;
-                addNewAddress.GestureRecognizers.Add(addTgr);
-
-                layout.Children.Add(customerInfo);
-                layout.Children.Add(addNewAddress);
-
-                GetCustomerAddressModel customerAddresses = WebApiServices.getAddresses();
-            
-                foreach (AddressModel address in customerAddresses.Addresses)
-                {
-                    layout.Children.Add(createAddressFrame(address));
-                }
-
-                if (!WebApiServices.loggedInWithFacebook)
-                {
-                    Button logoutBtn = new BorderButton
+                    if (shouldUpdateCustomerinfo)
                     {
-                        TextColor = Color.Red,
-                        BorderColor = Color.Red,
-                        Text = strings.get("xamarin.logout"),
+                        WebApiServices.getCustomerInfo();
+                    }
+
+                    ScrollView scroll = new ScrollView();
+
+                    StackLayout layout = new StackLayout();
+
+                    Frame customerInfo = new Frame
+                    {
+                        Padding = 0,
                         Margin = 5,
-                        VerticalOptions = LayoutOptions.EndAndExpand
+                        BackgroundColor = Color.White
                     };
 
-                    logoutBtn.Clicked += LogoutButton_Clicked;
+                    TapGestureRecognizer tgr = new TapGestureRecognizer();
+                    tgr.Tapped += Tgr_Tapped;
 
-                    layout.Children.Add(logoutBtn);
-                }
-                else
-                {
-                    FacebookLoginButton logoutBtn = new FacebookLoginButton
+                    StackLayout fs = new StackLayout
                     {
-                        VerticalOptions = LayoutOptions.EndAndExpand,
-                        Margin = 5
+                        Margin = 5,
+                        Padding = 0,
+                        Spacing = 0,
+                        HeightRequest = 150
                     };
-                    logoutBtn.OnLogout += LogoutButton_Clicked;
 
-                    layout.Children.Add(logoutBtn);
-                }
+                    fs.GestureRecognizers.Add(tgr);
 
-                scroll.Content = layout;
+                    CachedImage pencilImageForInfo = new CachedImage
+                    {
+                        Source = "pencil.png",
+                        HeightRequest = 30,
+                        WidthRequest = 30,
+                        HorizontalOptions = LayoutOptions.End,
+                        VerticalOptions = LayoutOptions.Start,
+                        Margin = 5,
+                        CacheDuration = TimeSpan.FromDays(30),
+                    };
 
-                Device.BeginInvokeOnMainThread(() => this.Content = scroll);
+                    pencilImageForInfo.GestureRecognizers.Add(tgr);
+
+                    Label name = new Label
+                    {
+                        TextColor = Color.Black,
+                        FontSize = 20,
+                        FontAttributes = FontAttributes.Bold,
+                        Text = WebApiServices.currentCustomerInfo.FirstName + " " + WebApiServices.currentCustomerInfo.LastName,
+                        HorizontalOptions = LayoutOptions.Center,
+                        VerticalOptions = LayoutOptions.Start
+                    };
+
+                    Label email = new Label
+                    {
+                        TextColor = Color.Black,
+                        FontSize = 14,
+                        Text = WebApiServices.currentCustomerInfo.Email,
+                        HorizontalOptions = LayoutOptions.Center,
+                        VerticalOptions = LayoutOptions.End
+                    };
+
+                    fs.Children.Add(pencilImageForInfo);
+                    fs.Children.Add(name);
+                    fs.Children.Add(email);
+
+                    customerInfo.Content = fs;
+
+                    StackLayout addNewAddress = new StackLayout
+                    {
+                        Orientation = StackOrientation.Horizontal,
+                    };
+
+                    CachedImage addImage = new CachedImage
+                    {
+                        Source = "plus.png",
+                        HeightRequest = 30,
+                        WidthRequest = 30,
+                        HorizontalOptions = LayoutOptions.Start,
+                        VerticalOptions = LayoutOptions.Center,
+                        CacheDuration = TimeSpan.FromDays(30),
+                    };
+
+                    Label addLabel = new Label
+                    {
+                        Text = strings.get("xamarin.addnewaddress"),
+                        TextColor = Color.Black,
+                        FontSize = 18,
+                        VerticalOptions = LayoutOptions.Center
+                    };
+
+                    addNewAddress.Children.Add(addImage);
+                    addNewAddress.Children.Add(addLabel);
+
+                    addNewAddress.Margin = 5;
+
+                    TapGestureRecognizer addTgr = new TapGestureRecognizer();
+                    addTgr.Tapped += Tgr_Tapped2;
+                    addNewAddress.GestureRecognizers.Add(addTgr);
+
+                    layout.Children.Add(customerInfo);
+                    layout.Children.Add(addNewAddress);
+
+                    GetCustomerAddressModel customerAddresses = WebApiServices.getAddresses();
+            
+                    foreach (AddressModel address in customerAddresses.Addresses)
+                    {
+                        layout.Children.Add(createAddressFrame(address));
+                    }
+
+                    if (!WebApiServices.loggedInWithFacebook)
+                    {
+                        Button logoutBtn = new BorderButton
+                        {
+                            TextColor = Color.Red,
+                            BorderColor = Color.Red,
+                            Text = strings.get("xamarin.logout"),
+                            Margin = 5,
+                            VerticalOptions = LayoutOptions.EndAndExpand
+                        };
+
+                        logoutBtn.Clicked += LogoutButton_Clicked;
+
+                        layout.Children.Add(logoutBtn);
+                    }
+                    else
+                    {
+                        FacebookLoginButton logoutBtn = new FacebookLoginButton
+                        {
+                            VerticalOptions = LayoutOptions.EndAndExpand,
+                            Margin = 5
+                        };
+                        logoutBtn.OnLogout += LogoutButton_Clicked;
+
+                        layout.Children.Add(logoutBtn);
+                    }
+
+                    scroll.Content = layout;
+
+                    Device.BeginInvokeOnMainThread(() => this.Content = scroll);
+                });
             }
         }
 
