@@ -32,6 +32,8 @@ namespace Android.Content
         static readonly Android.Content.Res.Resources screen = new Android.Content.Res.Resources();
         public Android.Content.Res.Resources Resources => screen;
     }
+
+    public class Intent { }
 }
 
 namespace Android.App
@@ -45,11 +47,15 @@ namespace Android.App
         public bool MainLauncher { get; set; }
     }
 
+    public enum Result { Canceled = 0, Ok = -1 }
+
     public class Activity : Android.Content.Context
     {
         protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) { }
 
         internal void Create(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+        internal void ActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 
     // the Android system's part: starts an activity
@@ -61,6 +67,9 @@ namespace Android.App
             activity.Create(null);
             return activity;
         }
+
+        // an activity that caller started for a result (requestCode) has finished: its result goes back to caller
+        public static void Finish(Activity caller, int requestCode, Result resultCode, Android.Content.Intent data) => caller.ActivityResult(requestCode, resultCode, data);
     }
 }
 

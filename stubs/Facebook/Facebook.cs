@@ -1,6 +1,7 @@
 // Stand-in for the Xamarin.Facebook SDK's login and the Facebook Graph API "me" endpoint.
 // Not the real SDK: who signs in is LoginManager.Account (the user's part); each login issues a new random token
-// that the Graph stand-in (FacebookGraph.Start) answers for.
+// that the Graph stand-in (FacebookGraph.Start) answers for. As on Android, the login dialog's result returns to the
+// activity (OnActivityResult), which hands it to the callback manager.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,6 +12,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
 using Xamarin.Facebook.Login;
 
 namespace Xamarin.Facebook
@@ -46,14 +48,24 @@ namespace Xamarin.Facebook
         void OnError(FacebookException error);
     }
 
-    public interface ICallbackManager { }
+    public interface ICallbackManager
+    {
+        bool OnActivityResult(int requestCode, int resultCode, Intent data);
+    }
 
     public static class CallbackManagerFactory
     {
         public static ICallbackManager Create() => new CallbackManager();
     }
 
-    class CallbackManager : ICallbackManager { }
+    // hands an activity result to what was registered for its request code
+    class CallbackManager : ICallbackManager
+    {
+        internal readonly Dictionary<int, Func<int, Intent, bool>> Callbacks = new Dictionary<int, Func<int, Intent, bool>>();
+
+        public bool OnActivityResult(int requestCode, int resultCode, Intent data) =>
+            Callbacks.TryGetValue(requestCode, out var callback) && callback(resultCode, data);
+    }
 
     // the Graph API: GET .../me?fields=a,b&access_token=T
     public sealed class FacebookGraph : IDisposable
@@ -137,26 +149,42 @@ namespace Xamarin.Facebook.Login
         // the user's part: the Facebook account that signs in (null: the user cancels the sign-in)
         public static FacebookAccount Account { get; set; }
 
-        IFacebookCallback callback;
+        const int LoginRequestCode = 64206;
 
-        // the sign-in's result goes to the last registered callback
+        // the login dialog's result reaches callback when the activity hands it to callbackManager
         public void RegisterCallback(ICallbackManager callbackManager, IFacebookCallback callback)
         {
-            this.callback = callback;
+            ((CallbackManager)callbackManager).Callbacks[LoginRequestCode] = (resultCode, data) =>
+            {
+                if (resultCode == (int)Result.Ok && data is LoginIntent login)
+                {
+                    AccessToken.CurrentAccessToken = login.Token;
+                    callback.OnSuccess(new LoginResult(login.Token));
+                }
+                else
+                    callback.OnCancel();
+                return true;
+            };
         }
 
+        // the login dialog, started for a result: Account signs in (or cancels) and the dialog finishes
         public void LogInWithReadPermissions(Activity activity, IEnumerable<string> permissions)
         {
             var account = Account;
             if (account == null)
             {
-                callback?.OnCancel();
+                ActivityHost.Finish(activity, LoginRequestCode, Result.Canceled, null);
                 return;
             }
             var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
             AccessToken.Issued[token] = account;
-            AccessToken.CurrentAccessToken = new AccessToken(token);
-            callback?.OnSuccess(new LoginResult(AccessToken.CurrentAccessToken));
+            ActivityHost.Finish(activity, LoginRequestCode, Result.Ok, new LoginIntent(new AccessToken(token)));
+        }
+
+        sealed class LoginIntent : Intent
+        {
+            internal LoginIntent(AccessToken token) { Token = token; }
+            internal AccessToken Token { get; }
         }
 
         public void LogOut()

@@ -1,5 +1,7 @@
 using Android.App;
+using Android.Content;
 using Android.OS;
+using fenveVan.Droid.CustomRenderers;
 using Xamarin.Forms.Platform.Android;
 
 namespace fenveVan.Droid
@@ -17,6 +19,12 @@ namespace fenveVan.Droid
             IniProperties.screenHeigth = (int)(metrics.HeightPixels / metrics.Density);
 
             LoadApplication(new App());
+        }
+
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            FacebookLoginButtonRenderer.callbackManager.OnActivityResult(requestCode, (int)resultCode, data);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace fenveVan.Droid.CustomRenderers
 {
     public class FacebookLoginButtonRenderer : ButtonRenderer, IFacebookCallback
     {
-        readonly ICallbackManager callbackManager = CallbackManagerFactory.Create();
+        internal static readonly ICallbackManager callbackManager = CallbackManagerFactory.Create();
 
         public FacebookLoginButtonRenderer(Context context) : base(context)
         {
@@ -53,6 +53,7 @@ namespace fenveVan.Droid.CustomRenderers
 
         public void OnError(FacebookException error)
         {
+            Toast.ShowInfo(error.Message);
         }
     }
 }

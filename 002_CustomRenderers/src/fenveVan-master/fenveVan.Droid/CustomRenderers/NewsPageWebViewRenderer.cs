@@ -17,7 +17,7 @@ namespace fenveVan.Droid.CustomRenderers
         public NewsPageWebViewRenderer(Context context) : base(context)
         {
         }
-        static NewsPageWebView _xwebView;
+        NewsPageWebView _xwebView;
         WebView _webView;
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
@@ -26,20 +26,26 @@ namespace fenveVan.Droid.CustomRenderers
             _webView = Control as WebView;
             if (e.OldElement == null)
             {
-                _webView.SetWebViewClient(new ExtendedWebViewClient());
+                _webView.SetWebViewClient(new ExtendedWebViewClient(this));
             }
         }
 
         private class ExtendedWebViewClient : WebViewClient
         {
+            readonly NewsPageWebViewRenderer renderer;
+
+            public ExtendedWebViewClient(NewsPageWebViewRenderer renderer)
+            {
+                this.renderer = renderer;
+            }
 
             public override void OnPageFinished(WebView view, string url)
             {
-                if (_xwebView != null)
+                if (renderer._xwebView != null)
                 {
                     try
                     {
-                        _xwebView.HeightRequest = view.ContentHeight;
+                        renderer._xwebView.HeightRequest = view.ContentHeight;
                     }
                     catch (Exception)
                     {

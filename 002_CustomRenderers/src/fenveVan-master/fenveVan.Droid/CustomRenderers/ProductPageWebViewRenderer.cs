@@ -21,7 +21,7 @@ namespace fenveVan.Droid.CustomRenderers
         public ProductPageWebViewRenderer(Context context) : base(context)
         {
         }
-        static ProductPageWebView _xwebView;
+        ProductPageWebView _xwebView;
         WebView _webView;
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
@@ -30,20 +30,26 @@ namespace fenveVan.Droid.CustomRenderers
             _webView = Control as WebView;
             if (e.OldElement == null)
             {
-                _webView.SetWebViewClient(new ExtendedWebViewClient());
+                _webView.SetWebViewClient(new ExtendedWebViewClient(this));
             }
         }
 
         private class ExtendedWebViewClient : WebViewClient
         {
+            readonly ProductPageWebViewRenderer renderer;
+
+            public ExtendedWebViewClient(ProductPageWebViewRenderer renderer)
+            {
+                this.renderer = renderer;
+            }
 
             public override void OnPageFinished(WebView view, string url)
             {
-                if (_xwebView != null)
+                if (renderer._xwebView != null)
                 {
                     try
                     {
-                        _xwebView.HeightRequest = view.ContentHeight;
+                        renderer._xwebView.HeightRequest = view.ContentHeight;
                     }
                     catch
                     {
