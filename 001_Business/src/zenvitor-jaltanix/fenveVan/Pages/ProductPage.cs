@@ -660,7 +660,7 @@ namespace fenveVan.Pages
                 ratingBar.WidthRequest = 130;
                 ratingBar.Image = "star_outline_big.png";
                 ratingBar.FilledImage = "star_big.png";
-                ratingBar.TranslateTo(-12, 0, 5000);
+                ratingBar.TranslateTo(-12, 0, 0);
             }
 
             ratingBar.HorizontalOptions = LayoutOptions.Start;
