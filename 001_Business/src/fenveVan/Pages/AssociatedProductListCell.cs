@@ -254,12 +254,12 @@ namespace fenveVan.Pages
             var product = WebApiServices.getProductById(idHolder.Text);
             if (product.ProductAttributes.Count > 0 || product.GiftCard.IsGiftCard || product.IsRental)
             {
-                await ProductPage.page.Navigation.PushPopupAsync(new ProductAttributesPopupPage(2, product, ProductPage.cart, ProductPage.wishlist));
+                await ProductPage.page.Navigation.PushPopupAsync(new ProductAttributesPopupPage(ShoppingCartTypeModel.Wishlist, product, ProductPage.cart, ProductPage.wishlist));
 
             }
             else
             {
-                var result=WebApiServices.addToCart(2, new ProductDetailsMobileModel() { Id = int.Parse(idHolder.Text), GiftCard = new GiftCardModel { IsGiftCard = false } }, "1", new List<Tuple<List<Tuple<View, string>>, AttributeControlType, string>>(), "", "","","","");
+                var result=WebApiServices.addToCart(ShoppingCartTypeModel.Wishlist, new ProductDetailsMobileModel() { Id = int.Parse(idHolder.Text), GiftCard = new GiftCardModel { IsGiftCard = false } }, "1", new List<Tuple<List<Tuple<View, string>>, AttributeControlType, string>>(), "", "","","","");
                 if (result.Item2 == -1)
                 {
                     await ProductPage.page.DisplayAlert(strings.get("xamarin.pleasecorrectfollowingmistakes") + ":", result.Item1.Replace(',', '\n'), strings.get("xamarin.ok"));
@@ -283,12 +283,12 @@ namespace fenveVan.Pages
             if (product.ProductAttributes.Count > 0 || product.GiftCard.IsGiftCard || product.IsRental)
             {
 
-                await ProductPage.page.Navigation.PushPopupAsync(new ProductAttributesPopupPage(1, product, ProductPage.cart,ProductPage.wishlist));
+                await ProductPage.page.Navigation.PushPopupAsync(new ProductAttributesPopupPage(ShoppingCartTypeModel.ShoppingCart, product, ProductPage.cart,ProductPage.wishlist));
 
             }
             else
             {
-                var result=WebApiServices.addToCart(1, new ProductDetailsMobileModel() { Id = int.Parse(idHolder.Text), GiftCard = new GiftCardModel { IsGiftCard=false} }, "1", new List<Tuple<List<Tuple<View, string>>, AttributeControlType, string>>(), "", "", "","","");
+                var result=WebApiServices.addToCart(ShoppingCartTypeModel.ShoppingCart, new ProductDetailsMobileModel() { Id = int.Parse(idHolder.Text), GiftCard = new GiftCardModel { IsGiftCard=false} }, "1", new List<Tuple<List<Tuple<View, string>>, AttributeControlType, string>>(), "", "", "","","");
                 if (result.Item2 == -1)
                 {
                     await ProductPage.page.DisplayAlert(strings.get("xamarin.pleasecorrectfollowingmistakes") + ":", result.Item1.Replace(',', '\n'), strings.get("xamarin.ok"));

@@ -179,7 +179,7 @@ namespace fenveVan.Pages
             cancelButton.Clicked += CancelButton_Clicked;
             var addButton = new BorderButton
             {
-                Text = cartType == 1 ? strings.get("xamarin.addtocart") : strings.get("xamarin.addtowishlist"),
+                Text = cartType == ShoppingCartTypeModel.ShoppingCart ? strings.get("xamarin.addtocart") : strings.get("xamarin.addtowishlist"),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
                 HeightRequest = 40
@@ -285,7 +285,7 @@ namespace fenveVan.Pages
             else if (result.Item2 == 0)
             {
                 WebApiServices.setIcons(cart, wishlist);
-                Toast.ShowInfo(product.Name + " " + (cartType == 1 ? strings.get("xamarin.producthasbeenaddedtocart") : strings.get("xamarin.producthasbeenaddedtowishlist")));
+                Toast.ShowInfo(product.Name + " " + (cartType == ShoppingCartTypeModel.ShoppingCart ? strings.get("xamarin.producthasbeenaddedtocart") : strings.get("xamarin.producthasbeenaddedtowishlist")));
                 await Navigation.PopPopupAsync();
             }
         }

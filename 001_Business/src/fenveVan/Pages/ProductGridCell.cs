@@ -248,7 +248,7 @@ namespace fenveVan.Pages
                 var name = ((Label)grid.Children.ElementAt(3)).Text;
                 var addProductToWishlist =
                     WebApiServices.addToCart(
-                        2,
+                        ShoppingCartTypeModel.Wishlist,
                         new ProductDetailsMobileModel
                         {
                             Id = int.Parse(idHolder.Text),
@@ -327,7 +327,7 @@ namespace fenveVan.Pages
                 var name = ((Label)grid.Children.ElementAt(3)).Text;
                 var addProductToCart =
                     WebApiServices.addToCart(
-                        1,
+                        ShoppingCartTypeModel.ShoppingCart,
                         new ProductDetailsMobileModel
                         {
                             Id = int.Parse(idHolder.Text),

@@ -762,14 +762,14 @@ namespace fenveVan.Pages
             await cachedImage.FadeTo(1);
             if (product.ProductAttributes.Count > 0 || product.GiftCard.IsGiftCard || product.IsRental)
             {
-                await Navigation.PushPopupAsync(new ProductAttributesPopupPage(1, product, cart, wishlist));
+                await Navigation.PushPopupAsync(new ProductAttributesPopupPage(ShoppingCartTypeModel.ShoppingCart, product, cart, wishlist));
             }
             else
             {
                 var quantity = "1";
                 if (!String.IsNullOrEmpty(product.AddToCart.EnteredQuantity.ToString()))
                     quantity = product.AddToCart.EnteredQuantity.ToString();
-                var result = WebApiServices.addToCart(1, product, quantity, new List<Tuple<List<Tuple<View, string>>, AttributeControlType, String>>());
+                var result = WebApiServices.addToCart(ShoppingCartTypeModel.ShoppingCart, product, quantity, new List<Tuple<List<Tuple<View, string>>, AttributeControlType, String>>());
                 if (result.Item2 == -1)
                 {
                     await DisplayAlert("", strings.get("xamarin.pleasecorrectfollowingmistakes") + ":\n" + result.Item1.Replace(',', '\n'), strings.get("xamarin.ok"));
@@ -789,14 +789,14 @@ namespace fenveVan.Pages
             await cachedImage.FadeTo(1);
             if (product.ProductAttributes.Count > 0 || product.GiftCard.IsGiftCard || product.IsRental)
             {
-                await Navigation.PushPopupAsync(new ProductAttributesPopupPage(2, product, cart, wishlist));
+                await Navigation.PushPopupAsync(new ProductAttributesPopupPage(ShoppingCartTypeModel.Wishlist, product, cart, wishlist));
             }
             else
             {
                 var quantity = "1";
                 if (!String.IsNullOrEmpty(product.AddToCart.EnteredQuantity.ToString()))
                     quantity = product.AddToCart.EnteredQuantity.ToString();
-                var result = WebApiServices.addToCart(2, product, quantity, new List<Tuple<List<Tuple<View, string>>, AttributeControlType, String>>());
+                var result = WebApiServices.addToCart(ShoppingCartTypeModel.Wishlist, product, quantity, new List<Tuple<List<Tuple<View, string>>, AttributeControlType, String>>());
                 if (result.Item2 == -1)
                 {
                     await DisplayAlert("", strings.get("xamarin.pleasecorrectfollowingmistakes") + ":\n" + result.Item1.Replace(',','\n'), strings.get("xamarin.ok"));
