@@ -59,7 +59,7 @@ namespace fenveVan.Pages
                     };
 
                     TapGestureRecognizer tgr = new TapGestureRecognizer();
-                    tgr.Tapped += Tgr_Tapped;
+                    tgr.Tapped += CustomerInfoTgr_Tapped;
 
                     StackLayout fs = new StackLayout
                     {
@@ -138,7 +138,7 @@ namespace fenveVan.Pages
                     addNewAddress.Margin = 5;
 
                     TapGestureRecognizer addTgr = new TapGestureRecognizer();
-                    addTgr.Tapped += Tgr_Tapped2;
+                    addTgr.Tapped += AddAddressTgr_Tapped;
                     addNewAddress.GestureRecognizers.Add(addTgr);
 
                     layout.Children.Add(customerInfo);
@@ -222,12 +222,12 @@ namespace fenveVan.Pages
             Navigation.PushAsync(new EditPasswordPage());
         }
 
-        private async void Tgr_Tapped2(object sender, EventArgs e)
+        private async void AddAddressTgr_Tapped(object sender, EventArgs e)
         {
             await waitForAddAddressToComplete();
         }
 
-        private async void Tgr_Tapped(object sender, EventArgs e)
+        private async void CustomerInfoTgr_Tapped(object sender, EventArgs e)
         {
             await waitForCustomerInfoEditToComplete();
         }
@@ -389,9 +389,9 @@ namespace fenveVan.Pages
                 CacheDuration = TimeSpan.FromDays(30),
             };
 
-            TapGestureRecognizer tgr1 = new TapGestureRecognizer();
-            tgr1.Tapped += (s, e) => Tgr_Tapped1_2(s, e, address);
-            editAddressImage.GestureRecognizers.Add(tgr1);
+            TapGestureRecognizer editAddressIconTgr = new TapGestureRecognizer();
+            editAddressIconTgr.Tapped += (s, e) => EditAddressIconTgr_Tapped(s, e, address);
+            editAddressImage.GestureRecognizers.Add(editAddressIconTgr);
 
             StackLayout iconWrapper = new StackLayout
             {
@@ -401,9 +401,9 @@ namespace fenveVan.Pages
 
             iconWrapper.Children.Add(editAddressImage);
 
-            TapGestureRecognizer tgr = new TapGestureRecognizer();
-            tgr.Tapped += (s, e) => Tgr_Tapped1(s, e, address);
-            iconWrapper.GestureRecognizers.Add(tgr);
+            TapGestureRecognizer editAddressTgr = new TapGestureRecognizer();
+            editAddressTgr.Tapped += (s, e) => EditAddressTgr_Tapped(s, e, address);
+            iconWrapper.GestureRecognizers.Add(editAddressTgr);
 
             CachedImage deleteAddressImage = new CachedImage
             {
@@ -415,9 +415,9 @@ namespace fenveVan.Pages
                 CacheDuration = TimeSpan.FromDays(30),
             };
 
-            TapGestureRecognizer tgr2 = new TapGestureRecognizer();
-            tgr2.Tapped += (s, e) => Tgr_Tapped3_2(s, e, address);
-            deleteAddressImage.GestureRecognizers.Add(tgr2);
+            TapGestureRecognizer deleteAddressIconTgr = new TapGestureRecognizer();
+            deleteAddressIconTgr.Tapped += (s, e) => DeleteAddressIconTgr_Tapped(s, e, address);
+            deleteAddressImage.GestureRecognizers.Add(deleteAddressIconTgr);
 
             StackLayout iconWrapper2 = new StackLayout
             {
@@ -427,9 +427,9 @@ namespace fenveVan.Pages
 
             iconWrapper2.Children.Add(deleteAddressImage);
 
-            TapGestureRecognizer tgr3 = new TapGestureRecognizer();
-            tgr3.Tapped += (s, e) => Tgr_Tapped3(s, e, address);
-            iconWrapper2.GestureRecognizers.Add(tgr3);
+            TapGestureRecognizer deleteAddressTgr = new TapGestureRecognizer();
+            deleteAddressTgr.Tapped += (s, e) => DeleteAddressTgr_Tapped(s, e, address);
+            iconWrapper2.GestureRecognizers.Add(deleteAddressTgr);
 
             addressGrid.Children.Add(addressData, 0, 1, 0, 3);
             addressGrid.Children.Add(iconWrapper, 1, 2, 0, 1);
@@ -440,7 +440,7 @@ namespace fenveVan.Pages
             return addressFrame;
         }
 
-        private async void Tgr_Tapped1(object sender, EventArgs e, AddressModel address)
+        private async void EditAddressTgr_Tapped(object sender, EventArgs e, AddressModel address)
         {
             StackLayout iconWrapper = (StackLayout)sender;
             CachedImage icon = (CachedImage)iconWrapper.Children.First();
@@ -451,7 +451,7 @@ namespace fenveVan.Pages
             await waitForEditAddressToComplete(address);
         }
 
-        private async void Tgr_Tapped1_2(object sender, EventArgs e, AddressModel address)
+        private async void EditAddressIconTgr_Tapped(object sender, EventArgs e, AddressModel address)
         {
             CachedImage icon = (CachedImage)sender;
             icon.Opacity = 0.5;
@@ -461,7 +461,7 @@ namespace fenveVan.Pages
             await waitForEditAddressToComplete(address);
         }
 
-        private async void Tgr_Tapped3(object sender, EventArgs e, AddressModel address)
+        private async void DeleteAddressTgr_Tapped(object sender, EventArgs e, AddressModel address)
         {
             bool isSure = await DisplayAlert(strings.get("xamarin.deleteaddress"), strings.get("xamarin.areyousure"), strings.get("xamarin.yes"), strings.get("xamarin.no"));
 
@@ -491,7 +491,7 @@ namespace fenveVan.Pages
                 }
             }
         }
-        private async void Tgr_Tapped3_2(object sender, EventArgs e, AddressModel address)
+        private async void DeleteAddressIconTgr_Tapped(object sender, EventArgs e, AddressModel address)
         {
             bool isSure = await DisplayAlert(strings.get("xamarin.deleteaddress"), strings.get("xamarin.areyousure"), strings.get("xamarin.yes"), strings.get("xamarin.no"));
 

@@ -56,7 +56,7 @@ namespace fenveVan.Pages
                     lblText.Text = option.SpecificationAttributeOptionName.ToString();
                     lblText.TextColor = Color.Black;
                     var tapGestureRecognizer = new TapGestureRecognizer();
-                    tapGestureRecognizer.Tapped += (s, e) => RadioButtonItemTitleTapped_Tapped2(s, e, radioButton);
+                    tapGestureRecognizer.Tapped += (s, e) => RadioButtonItemTitleTapped_Tapped(s, e, radioButton);
                     lblText.GestureRecognizers.Add(tapGestureRecognizer);
 
                     StackLayout sl = new StackLayout() { Orientation = StackOrientation.Horizontal };
@@ -124,7 +124,7 @@ namespace fenveVan.Pages
             }
         }
 
-        private void RadioButtonItemTitleTapped_Tapped2(object sender, EventArgs e, CheckboxWrapper c)
+        private void RadioButtonItemTitleTapped_Tapped(object sender, EventArgs e, CheckboxWrapper c)
         {
             c.IsChecked = !c.IsChecked;
 

@@ -77,14 +77,14 @@ namespace fenveVan.Pages
                 HeightRequest = 10,
             };
 
-            Grid grid = new Grid();
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            Grid myOrdersGrid = new Grid();
+            myOrdersGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
+            myOrdersGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            grid.Children.Add(myOrdersImage, 0, 0);
-            grid.Children.Add(myOrdersLabel, 1, 0);
+            myOrdersGrid.Children.Add(myOrdersImage, 0, 0);
+            myOrdersGrid.Children.Add(myOrdersLabel, 1, 0);
 
-            myOrdersStack.Children.Add(grid);
+            myOrdersStack.Children.Add(myOrdersGrid);
             TapGestureRecognizer myOrdersTapGestureRecognizer = new TapGestureRecognizer();
             myOrdersTapGestureRecognizer.Tapped += MyOrdersTapped;
             myOrdersStack.GestureRecognizers.Add(myOrdersTapGestureRecognizer);
@@ -106,14 +106,14 @@ namespace fenveVan.Pages
                 WidthRequest = 10,
                 HeightRequest = 10,
             };
-            Grid grid1 = new Grid();
-            grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
-            grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            Grid myAccountGrid = new Grid();
+            myAccountGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
+            myAccountGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            grid1.Children.Add(myAccountImage, 0, 0);
-            grid1.Children.Add(myAccountLabel, 1, 0);
+            myAccountGrid.Children.Add(myAccountImage, 0, 0);
+            myAccountGrid.Children.Add(myAccountLabel, 1, 0);
 
-            myAccountStack.Children.Add(grid1);
+            myAccountStack.Children.Add(myAccountGrid);
             TapGestureRecognizer myAccountTapGestureRecognizer = new TapGestureRecognizer();
             myAccountTapGestureRecognizer.Tapped += MyAccountTapped;
             myAccountStack.GestureRecognizers.Add(myAccountTapGestureRecognizer);

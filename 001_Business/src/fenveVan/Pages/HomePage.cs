@@ -271,7 +271,7 @@ namespace fenveVan.Pages
 
     class HomePageCategoriesCell : ViewCell
     {
-        async void Tgr_Tapped1(object sender, EventArgs e)
+        async void Tgr_Tapped(object sender, EventArgs e)
         {
             var id = ((Label)((Grid)sender).Children.First()).Text;
             var temp = ((Label)((Grid)sender).Children.ElementAt(1)).Text;
@@ -343,7 +343,7 @@ namespace fenveVan.Pages
 
             var tgr = new TapGestureRecognizer();
 
-            tgr.Tapped += Tgr_Tapped1;
+            tgr.Tapped += Tgr_Tapped;
             grid.GestureRecognizers.Add(tgr);
 
             var wrapper = new StackLayout();

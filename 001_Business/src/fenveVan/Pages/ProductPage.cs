@@ -31,7 +31,7 @@ namespace fenveVan.Pages
         public static ProductPage page;
         private StackLayout overviewTab, reviewsTab, overviewContent, reviewsContent;
         private Grid innerGrid;
-        private bool ov;
+        private bool overviewShown;
         public static CarouselViewControl relatedProductsCarousel;
         private Label relatedProductsLabel;
         private StackLayout relatedContent;
@@ -45,7 +45,7 @@ namespace fenveVan.Pages
             wishlistItems = new System.Collections.ObjectModel.ObservableCollection<ShoppingCartItemModel>();
 
             page = this;
-            ov = true;
+            overviewShown = true;
             product = new fenveVan.Models.ProductDetailsMobileModel { Id = p.Id };
             BackgroundColor = Color.FromHex("#e6e6e6");
             cart = new ToolbarItem();
@@ -148,9 +148,9 @@ namespace fenveVan.Pages
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center
             };
-            var tgr = new TapGestureRecognizer();
-            tgr.Tapped += Tgr_Tapped2;
-            wishlistImage.GestureRecognizers.Add(tgr);
+            var wishlistTgr = new TapGestureRecognizer();
+            wishlistTgr.Tapped += AddToWishlistTgr_Tapped;
+            wishlistImage.GestureRecognizers.Add(wishlistTgr);
             if (!product.AssociatedProductsIds.Any() && !product.AddToCart.DisableWishlistButton)
             {
                 content.Children.Add(wishlistImage, 0, 1, 1, 2);
@@ -167,9 +167,9 @@ namespace fenveVan.Pages
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center
                 };
-                var tgr2 = new TapGestureRecognizer();
-                tgr2.Tapped += Tgr_Tapped3;
-                shareImage.GestureRecognizers.Add(tgr2);
+                var shareTgr = new TapGestureRecognizer();
+                shareTgr.Tapped += ShareTgr_Tapped;
+                shareImage.GestureRecognizers.Add(shareTgr);
                 content.Children.Add(shareImage, 0, 1, 2, 3);
             }
             
@@ -191,9 +191,9 @@ namespace fenveVan.Pages
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Fill
             };
-            var tgr1 = new TapGestureRecognizer();
-            tgr1.Tapped += Tgr_Tapped; ;
-            cartImage.GestureRecognizers.Add(tgr1);
+            var cartTgr = new TapGestureRecognizer();
+            cartTgr.Tapped += AddToCartTgr_Tapped;
+            cartImage.GestureRecognizers.Add(cartTgr);
             if (!product.AssociatedProductsIds.Any() && !product.AddToCart.DisableBuyButton)
             {
                 content.Children.Add(cartImage, 0, 1, 3, 5);
@@ -275,7 +275,7 @@ namespace fenveVan.Pages
                 ratingBar.VerticalOptions = LayoutOptions.Center;
                 ratingBar.Rating = product.ProductReviewOverview.RatingSum;
                 ratingBar.IsEnabled = false;
-                ratingBar.PropertyChanged += RatingBar_PropertyChanged1;
+                ratingBar.PropertyChanged += RatingBar_PropertyChanged;
 
                 var addToRevImg = new CachedImage()
                 {
@@ -287,9 +287,9 @@ namespace fenveVan.Pages
                     WidthRequest = 30
                 };
 
-                var tgr0 = new TapGestureRecognizer();
-                tgr0.Tapped += Tgr_Tapped1;
-                addToRevImg.GestureRecognizers.Add(tgr0);
+                var addReviewTgr = new TapGestureRecognizer();
+                addReviewTgr.Tapped += AddReviewTgr_Tapped;
+                addToRevImg.GestureRecognizers.Add(addReviewTgr);
 
                 var ratingLayout = new StackLayout
                 {
@@ -585,7 +585,7 @@ namespace fenveVan.Pages
             return scroll;
         }
 
-        private void RatingBar_PropertyChanged1(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void RatingBar_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Rating")
             {
@@ -606,7 +606,7 @@ namespace fenveVan.Pages
 
         private void ReviewsTgr_Tapped(object sender, EventArgs e)
         {
-            ov = false;
+            overviewShown = false;
             ((Label)overviewTab.Children.First()).TextColor = Color.LightGray;
             ((BoxView)overviewTab.Children.ElementAt(1)).BackgroundColor = Color.LightGray;
             ((Label)reviewsTab.Children.First()).TextColor = Color.FromRgb(IniProperties.tintColor.Item1, IniProperties.tintColor.Item2, IniProperties.tintColor.Item3);
@@ -617,7 +617,7 @@ namespace fenveVan.Pages
 
         private void OverviewTgr_Tapped(object sender, EventArgs e)
         {
-            ov = true;
+            overviewShown = true;
             ((Label)overviewTab.Children.First()).TextColor = Color.FromRgb(IniProperties.tintColor.Item1, IniProperties.tintColor.Item2, IniProperties.tintColor.Item3);
             ((BoxView)overviewTab.Children.ElementAt(1)).BackgroundColor = Color.FromRgb(IniProperties.tintColor.Item1, IniProperties.tintColor.Item2, IniProperties.tintColor.Item3);
             ((Label)reviewsTab.Children.First()).TextColor = Color.LightGray;
@@ -667,7 +667,7 @@ namespace fenveVan.Pages
             ratingBar.VerticalOptions = LayoutOptions.Center;
             ratingBar.Rating = review.Rating;
             ratingBar.IsEnabled = false;
-            ratingBar.PropertyChanged += RatingBar_PropertyChanged1;
+            ratingBar.PropertyChanged += RatingBar_PropertyChanged;
 
             layout.Children.Add(ratingBar, 0, 2, 1, 2);
             var titleLabel = new Label { TextColor = Color.Black };
@@ -700,7 +700,7 @@ namespace fenveVan.Pages
             layouts.Add(layout);
         }
 
-        private async void Tgr_Tapped1(object sender, EventArgs e)
+        private async void AddReviewTgr_Tapped(object sender, EventArgs e)
         {
             bool reviewAdded = await waitForReviewToSubmit();
             if (reviewAdded)
@@ -734,7 +734,7 @@ namespace fenveVan.Pages
                             reviewsContent.Children.Add(prepareReviewLayout(review));
                         }
                     }
-                    if (!ov)
+                    if (!overviewShown)
                     {
                         innerGrid.Children.Add(reviewsContent, 0, 3, 7, 8);
                     }
@@ -755,7 +755,7 @@ namespace fenveVan.Pages
             return await tcs.Task;
         }
 
-        private async void Tgr_Tapped(object sender, EventArgs e)
+        private async void AddToCartTgr_Tapped(object sender, EventArgs e)
         {
             var cachedImage = (CachedImage)sender;
             cachedImage.Opacity = 0.6;
@@ -782,7 +782,7 @@ namespace fenveVan.Pages
             }
         }
 
-        private async void Tgr_Tapped2(object sender, EventArgs e)
+        private async void AddToWishlistTgr_Tapped(object sender, EventArgs e)
         {
             var cachedImage = (CachedImage)sender;
             cachedImage.Opacity = 0.6;
@@ -809,7 +809,7 @@ namespace fenveVan.Pages
             }
         }
 
-        private async void Tgr_Tapped3(object sender, EventArgs e)
+        private async void ShareTgr_Tapped(object sender, EventArgs e)
         {
             var cachedImage = (CachedImage)sender;
             cachedImage.Opacity = 0.6;
