@@ -621,8 +621,8 @@ namespace fenveVan
             try
             {
                 var response = NewResponse(urlGetHomepageManufacturers, Method.GET);
-                var cats = JsonConvert.DeserializeObject<HomepageManufacturers>(response.Content);
-                return cats.value;
+                var manufacturers = JsonConvert.DeserializeObject<HomepageManufacturers>(response.Content);
+                return manufacturers.value;
             }
             catch (Exception e)
             {

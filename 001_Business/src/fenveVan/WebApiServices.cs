@@ -74,7 +74,7 @@ namespace fenveVan
                 }
             }
         }
-        public static void GCI() {
+        public static void getCurrentCustomerInfo() {
             currentCustomerInfo = RestClientService.GetClientInfo();
         }
 
@@ -622,7 +622,7 @@ namespace fenveVan
             try {
                 if(loggedIn)
                 {
-                    GCI();
+                    getCurrentCustomerInfo();
                     Device.BeginInvokeOnMainThread(() => HamburgerPage.usernameLabel.Text = currentCustomerInfo?.FirstName + " " + currentCustomerInfo?.LastName);
                 }
             }
@@ -650,7 +650,7 @@ namespace fenveVan
             return orderTotalsMobileModel;
         }
 
-        public static OrderTotalsMobileModel got()
+        public static OrderTotalsMobileModel getLastOrderTotals()
         {
             return orderTotalsMobileModel;
         }
@@ -800,15 +800,15 @@ namespace fenveVan
                 Task.Run(() => {
                     var langId = getLanguageId();
                     var resourceStringModelList = RestClientService.GetResourceStrings(langId);
-                    System.Collections.Generic.Dictionary<string, string> resguid = new System.Collections.Generic.Dictionary<string, string>();
+                    System.Collections.Generic.Dictionary<string, string> resourceStrings = new System.Collections.Generic.Dictionary<string, string>();
                     foreach (var rsm in resourceStringModelList)
                     {
-                        resguid.Add(rsm.Name, rsm.Value);
+                        resourceStrings.Add(rsm.Name, rsm.Value);
                     }
-                    if (resguid.Any())
+                    if (resourceStrings.Any())
                     {
-                        strings.resourceStrings = resguid;
-                        var jsonString = JsonConvert.SerializeObject(resguid);
+                        strings.resourceStrings = resourceStrings;
+                        var jsonString = JsonConvert.SerializeObject(resourceStrings);
                         strings.SaveResourceStringsToTxt(jsonString);
                     }
                 }).Wait();
@@ -986,11 +986,11 @@ namespace fenveVan
 
         public static void getAllManufacturers(ListView list) {
             try {
-                var categories = RestClientService.GetAllManufacturers();
+                var manufacturers = RestClientService.GetAllManufacturers();
 
-                if (IniProperties.manufacturerList == null) { IniProperties.manufacturerList = categories.value; }
+                if (IniProperties.manufacturerList == null) { IniProperties.manufacturerList = manufacturers.value; }
 
-                Device.BeginInvokeOnMainThread(() => { list.ItemsSource = (new System.Collections.ObjectModel.ObservableCollection<ManufacturerMobileModel>(categories.value)); });
+                Device.BeginInvokeOnMainThread(() => { list.ItemsSource = (new System.Collections.ObjectModel.ObservableCollection<ManufacturerMobileModel>(manufacturers.value)); });
             }
             catch {
                 handleException();

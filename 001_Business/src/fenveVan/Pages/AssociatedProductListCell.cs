@@ -63,9 +63,9 @@ namespace fenveVan.Pages
         }
         public AssociatedProductsListCell()
         {
-            var imageLabel = new Label();
-            imageLabel.SetBinding(Label.TextProperty, "Id");
-            imageLabel.IsVisible = false;
+            var idLabel = new Label();
+            idLabel.SetBinding(Label.TextProperty, "Id");
+            idLabel.IsVisible = false;
             var layout = new Grid()
             {
                 Padding = 0,
@@ -84,7 +84,7 @@ namespace fenveVan.Pages
             var price = new Label();
             var manufacturer = new Label();
 
-            var imageSlider = new CachedImage
+            var image = new CachedImage
             {
 
                 CacheDuration = TimeSpan.FromDays(30),
@@ -93,13 +93,13 @@ namespace fenveVan.Pages
                 VerticalOptions = LayoutOptions.Fill,
                 RetryCount = 0,
             };
-            imageSlider.SetBinding(CachedImage.SourceProperty, "DefaultPictureModel.ImageUrl");
+            image.SetBinding(CachedImage.SourceProperty, "DefaultPictureModel.ImageUrl");
             name.SetBinding(Label.TextProperty, "Name");
             price.SetBinding(Label.TextProperty, "ProductPrice.Price");
             manufacturer.SetBinding(Label.TextProperty, "Manufacturer");
 
-            imageSlider.HorizontalOptions = LayoutOptions.Fill;
-            imageSlider.VerticalOptions = LayoutOptions.Fill;
+            image.HorizontalOptions = LayoutOptions.Fill;
+            image.VerticalOptions = LayoutOptions.Fill;
             name.FontSize = 18;
             name.HorizontalOptions = LayoutOptions.Start;
             name.VerticalOptions = LayoutOptions.Start;
@@ -148,18 +148,18 @@ namespace fenveVan.Pages
             addToWishlistGesture.Tapped += AddToWishlistIconTapped_Tapped;
             addToWishlistIcon.GestureRecognizers.Add(addToWishlistGesture);
             addToWishlistIcon.SetBinding(CachedImage.IsVisibleProperty, "DisplayAddToWishlist");
-            var inCart = new Label();
-            inCart.Text = strings.get("xamarin.new");
-            inCart.FontSize = 12;
-            inCart.TextColor = Color.White;
-            var inCartLayout = new StackLayout();
-            inCartLayout.BackgroundColor = Color.Red;
-            inCartLayout.VerticalOptions = LayoutOptions.Start;
-            inCartLayout.HorizontalOptions = LayoutOptions.Start;
-            inCartLayout.Margin = 2;
-            inCartLayout.Padding = 2;
-            inCartLayout.Children.Add(inCart);
-            inCartLayout.SetBinding(StackLayout.IsVisibleProperty, "MarkAsNew");
+            var markAsNew = new Label();
+            markAsNew.Text = strings.get("xamarin.new");
+            markAsNew.FontSize = 12;
+            markAsNew.TextColor = Color.White;
+            var markAsNewLayout = new StackLayout();
+            markAsNewLayout.BackgroundColor = Color.Red;
+            markAsNewLayout.VerticalOptions = LayoutOptions.Start;
+            markAsNewLayout.HorizontalOptions = LayoutOptions.Start;
+            markAsNewLayout.Margin = 2;
+            markAsNewLayout.Padding = 2;
+            markAsNewLayout.Children.Add(markAsNew);
+            markAsNewLayout.SetBinding(StackLayout.IsVisibleProperty, "MarkAsNew");
             ratingLabel = new Label();
             ratingLabel.VerticalOptions = LayoutOptions.Center;
             ratingLabel.TextColor = Color.Gray;
@@ -188,15 +188,15 @@ namespace fenveVan.Pages
             var ratingContainer = new StackLayout() { Orientation = StackOrientation.Horizontal };
             ratingContainer.Children.Add(ratingBar);
             ratingContainer.Children.Add(ratingLabel);
-            layout.Children.Add(imageLabel, 0, 1, 0, 1);
-            layout.Children.Add(imageSlider, 0, 1, 0, 4);
+            layout.Children.Add(idLabel, 0, 1, 0, 1);
+            layout.Children.Add(image, 0, 1, 0, 4);
             layout.Children.Add(name, 1, 4, 0, 1);
             layout.Children.Add(manufacturer,1, 4, 1, 2);
             layout.Children.Add(ratingContainer, 1, 4, 2, 3);
             layout.Children.Add(price, 1, 2, 3, 4);
             layout.Children.Add(addToWishlistIcon, 2, 3, 3, 4);
             layout.Children.Add(addToCartIcon, 3, 4, 3, 4);
-            layout.Children.Add(inCartLayout, 0, 1, 0, 1);
+            layout.Children.Add(markAsNewLayout, 0, 1, 0, 1);
 
             layout.Children.Add(activity, 0, 3, 0, 4);
             var frame = new Frame();

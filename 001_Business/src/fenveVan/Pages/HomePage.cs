@@ -300,7 +300,7 @@ namespace fenveVan.Pages
             var hasChildrenLabel = new Label { IsVisible = false };
             hasChildrenLabel.SetBinding(Label.TextProperty, "HasChildren");
 
-            var TreeViewDataItem = new Frame { Content = grid };
+            var frameCategory = new Frame { Content = grid };
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(220) });
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
@@ -347,9 +347,9 @@ namespace fenveVan.Pages
             grid.GestureRecognizers.Add(tgr);
 
             var wrapper = new StackLayout();
-            wrapper.Children.Add(TreeViewDataItem);
-            TreeViewDataItem.Margin = 10;
-            TreeViewDataItem.Padding = 10;
+            wrapper.Children.Add(frameCategory);
+            frameCategory.Margin = 10;
+            frameCategory.Padding = 10;
             wrapper.Rotation = 90;
 
             View = wrapper;

@@ -42,11 +42,11 @@ namespace fenveVan.Pages
             cell.Margin = 5;
 
             var productName = new Label();
-            var smallDescription = new Label();
+            var manufacturer = new Label();
             var price = new Label();
 
             productName.SetBinding(Label.TextProperty, "Name");
-            smallDescription.SetBinding(Label.TextProperty, "Manufacturer");
+            manufacturer.SetBinding(Label.TextProperty, "Manufacturer");
             price.SetBinding(Label.TextProperty, "ProductPrice.Price");
             var image = new CachedImage
             {
@@ -64,11 +64,11 @@ namespace fenveVan.Pages
             productName.TextColor = Color.Black;
             productName.LineBreakMode = LineBreakMode.TailTruncation;
 
-            smallDescription.FontSize = 14;
-            smallDescription.HorizontalOptions = LayoutOptions.Start;
-            smallDescription.VerticalOptions = LayoutOptions.Start;
-            smallDescription.TextColor = Color.Black;
-            smallDescription.LineBreakMode = LineBreakMode.TailTruncation;
+            manufacturer.FontSize = 14;
+            manufacturer.HorizontalOptions = LayoutOptions.Start;
+            manufacturer.VerticalOptions = LayoutOptions.Start;
+            manufacturer.TextColor = Color.Black;
+            manufacturer.LineBreakMode = LineBreakMode.TailTruncation;
 
             price.FontSize = 18;
             price.HorizontalOptions = LayoutOptions.End;
@@ -181,7 +181,7 @@ namespace fenveVan.Pages
             cell.Children.Add(image, 0, 1, 1, 4);
             cell.Children.Add(stackLayout, 0, 1, 4, 5);
             cell.Children.Add(productName, 0, 1, 0, 1);
-            cell.Children.Add(smallDescription, 0, 1, 5, 6);
+            cell.Children.Add(manufacturer, 0, 1, 5, 6);
             cell.Children.Add(price, 0, 1, 5, 6);
             cell.Children.Add(addToCartIcon, 0, 1, 1, 2);
             cell.Children.Add(addToWishlistIcon, 0, 1, 2, 3);

@@ -53,7 +53,7 @@ namespace fenveVan.Pages
             Label Manufacturer = new Label();
             Manufacturer.SetBinding(Label.TextProperty, "Manufacturer");
 
-            CachedImage imageCaption = new CachedImage()
+            CachedImage image = new CachedImage()
             {
                 CacheDuration = TimeSpan.FromDays(30),
                 Margin = 0,
@@ -61,7 +61,7 @@ namespace fenveVan.Pages
                 VerticalOptions = LayoutOptions.Fill,
                 RetryCount = 0
             };
-            imageCaption.SetBinding(CachedImage.SourceProperty, "DefaultPictureModel.ImageUrl");
+            image.SetBinding(CachedImage.SourceProperty, "DefaultPictureModel.ImageUrl");
 
             Name.FontSize = 18;
             Name.HorizontalOptions = LayoutOptions.Start;
@@ -183,7 +183,7 @@ namespace fenveVan.Pages
 
             grid.Children.Add(idHolder, 0, 1, 0, 1);
 
-            grid.Children.Add(imageCaption, 0, 1, 0, 4);
+            grid.Children.Add(image, 0, 1, 0, 4);
             grid.Children.Add(Name, 1, 4, 0, 1);
             grid.Children.Add(Manufacturer, 1, 4, 1, 2);
             grid.Children.Add(ratingStackLayout, 1, 4, 2, 3);

@@ -221,14 +221,14 @@ namespace fenveVan.Pages
             };
             innerGrid.Children.Add(nameLabel, 0, 2, 0, 1);
 
-            var manufIcon = new Label
+            var manufacturerLabel = new Label
             {
                 FontSize = 18,
                 TextColor = Color.Gray,
                 HorizontalOptions = LayoutOptions.Start,
                 Text = product.Manufacturers.FirstOrDefault()
             };
-            innerGrid.Children.Add(manufIcon, 0, 1, 1, 2);
+            innerGrid.Children.Add(manufacturerLabel, 0, 1, 1, 2);
 
             var priceLabel = new Label
             {
@@ -431,7 +431,7 @@ namespace fenveVan.Pages
                 }
                 table.Root = new TableRoot { section };
                 table.HeightRequest = layouts.Count * 40 + 30;
-                var tierPricesLabel = new Label
+                var specificationsLabel = new Label
                 {
                     Text = strings.get("xamarin.productspecifications") + ":",
                     TextColor = Color.Black,
@@ -439,7 +439,7 @@ namespace fenveVan.Pages
                     FontAttributes = FontAttributes.Bold
                 };
                 var stackLayout = new StackLayout();
-                stackLayout.Children.Add(tierPricesLabel);
+                stackLayout.Children.Add(specificationsLabel);
                 stackLayout.Children.Add(table);
                 stackLayout.BackgroundColor = Color.FromHex("#f7f7f7");
                 stackLayout.Padding = 5;

@@ -140,11 +140,11 @@ namespace fenveVan.Pages
                 var categoriesItemsSource = new System.Collections.ObjectModel.ObservableCollection<NameId>();
                 categoriesItemsSource.Add(new NameId(strings.get("xamarin.all"), "0"));
 
-                var leagues = RestClientService.getCategoriesByParentId(0);
+                var categories = RestClientService.getCategoriesByParentId(0);
 
-                foreach (var league in leagues)
+                foreach (var category in categories)
                 {
-                    categoriesItemsSource.Add(new NameId(league.Name, league.Id.ToString()));
+                    categoriesItemsSource.Add(new NameId(category.Name, category.Id.ToString()));
                 }
 
 

@@ -322,12 +322,12 @@ namespace fenveVan.Pages
         private void Tgr_Tapped(object sender, EventArgs e)
         {
             var s = (Grid)sender;
-            var pI1 = ((Label)s.Children.First()).Text;
-            var pI2 = ((Label)s.Children.ElementAt(1)).Text;
+            var productId = ((Label)s.Children.First()).Text;
+            var productName = ((Label)s.Children.ElementAt(1)).Text;
             Navigation.PushAsync(new ProductPage(new ProductOverviewMobileModel
             {
-                Name = pI2,
-                Id = int.Parse(pI1)
+                Name = productName,
+                Id = int.Parse(productId)
             }, null));
         }
     }
