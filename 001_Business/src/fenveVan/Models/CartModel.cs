@@ -16,13 +16,13 @@ namespace fenveVan.Models
         public AddProductToCartModel()
         {
             Form = new List<DictionaryForm>();
-            form = "#Collecion(Nop.Plugin.Misc.Mobile.Models.DictionaryForm)";
+            FormType = "#Collecion(Nop.Plugin.Misc.Mobile.Models.DictionaryForm)";
         }
         public string ProductId { get; set; }
         public int ShoppingCartTypeId { get; set; }
         public IList<DictionaryForm> Form { get; set; }
         [JsonProperty("Form@odata.type")]
-        public string form { get; set; }
+        public string FormType { get; set; }
     }
     public class DictionaryForm
     {

@@ -11,18 +11,18 @@ namespace fenveVan.Models
             CategoryIds = new List<int>();
             FilteredSpecIds = new List<int>();
             OrderBy = ProductSortingEnum.Position;
-            Category = "#Collection(Int32)";
-            FSI = "#Collection(Int32)";
-            OB = "#Nop.Core.Domain.Catalog.ProductSortingEnum";
-            odata = "#Nop.Plugin.Misc.Mobile.Models.SearchModel";
+            CategoryIdsType = "#Collection(Int32)";
+            FilteredSpecIdsType = "#Collection(Int32)";
+            OrderByType = "#Nop.Core.Domain.Catalog.ProductSortingEnum";
+            ODataType = "#Nop.Plugin.Misc.Mobile.Models.SearchModel";
         }
         public int PageIndex { get; set; }
         public int PageSize { get; set; }
         [JsonProperty("CategoryIds@odata.type")]  
-        public string Category { get; set; }
+        public string CategoryIdsType { get; set; }
         public IList<int> CategoryIds { get; set; }
         [JsonProperty("FilteredSpecIds@odata.type")]  
-        public string FSI { get; set; }
+        public string FilteredSpecIdsType { get; set; }
         public IList<int> FilteredSpecIds { get; set; }
         public int ManufacturerId { get; set; }
         public bool MarkedAsNewOnly { get; set; }
@@ -31,10 +31,10 @@ namespace fenveVan.Models
         public string Keywords { get; set; }
         public bool SearchDescriptions { get; set; }
         [JsonProperty("OrderBy@odata.type")]  
-        public string OB { get; set; }
+        public string OrderByType { get; set; }
         [JsonConverter(typeof(StringEnumConverter))]
         public ProductSortingEnum OrderBy { get; set; }
         [JsonProperty("@odata.type")]
-        public string odata { get; set; }
+        public string ODataType { get; set; }
     }
 }
