@@ -295,9 +295,7 @@ namespace fenveVan
         {
             try
             {
-                ProductDetailsMobileModel product = new ProductDetailsMobileModel();
-                product = RestClientService.GetProductById(Id);
-                return product;
+                return RestClientService.GetProductById(Id);
             }
             catch {
                 handleException();

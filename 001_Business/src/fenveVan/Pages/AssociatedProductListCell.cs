@@ -72,11 +72,11 @@ namespace fenveVan.Pages
                 RowSpacing = 0
             };
             layout.Margin = new Thickness(5, 5, 5, 5);
-            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)(IniProperties.screenWidth / 12)) });
-            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)(IniProperties.screenWidth / 12)) });
-            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)(IniProperties.screenWidth / 12)) });
-            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)(IniProperties.screenWidth / 12)) });
-            layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength((double)(IniProperties.screenWidth / 3)) });
+            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(IniProperties.screenWidth / 12) });
+            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(IniProperties.screenWidth / 12) });
+            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(IniProperties.screenWidth / 12) });
+            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(IniProperties.screenWidth / 12) });
+            layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(IniProperties.screenWidth / 3) });
             layout.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
             layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
@@ -250,7 +250,6 @@ namespace fenveVan.Pages
         {
             var grid = (Grid)addToWishlistIcon.Parent;
             var idHolder = (Label)grid.Children.First();
-            var name = ((Label)grid.Children.ElementAt(2)).Text;
             var product = WebApiServices.getProductById(idHolder.Text);
             if (product.ProductAttributes.Count > 0 || product.GiftCard.IsGiftCard || product.IsRental)
             {
@@ -278,7 +277,6 @@ namespace fenveVan.Pages
         {
             var grid = (Grid)addToCartIcon.Parent;
             var idHolder = (Label)grid.Children.First();
-            var name = ((Label)grid.Children.ElementAt(2)).Text;
             var product = WebApiServices.getProductById(idHolder.Text);
             if (product.ProductAttributes.Count > 0 || product.GiftCard.IsGiftCard || product.IsRental)
             {

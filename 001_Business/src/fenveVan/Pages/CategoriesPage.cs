@@ -83,7 +83,6 @@ namespace fenveVan.Pages
             if (e.SelectedItem == null) return;
             fenveVan.Models.Category category = (fenveVan.Models.Category)e.SelectedItem;
 
-            ListView list = (ListView)sender;
             //so it can be re-selectable
             ((ListView)sender).SelectedItem = null;
 

@@ -87,10 +87,7 @@ namespace fenveVan.Pages
                     try
                     {
                         productBySku = WebApiServices.getProductBySku(resultOfScan);
-                        ProductOverviewMobileModel product = new ProductOverviewMobileModel();
-                        product.Id = productBySku.Id;
-                        product.Name = productBySku.Name;
-                        await Navigation.PushAsync(new ProductPage(new ProductOverviewMobileModel { Name = product.Name, Id = product.Id }));
+                        await Navigation.PushAsync(new ProductPage(new ProductOverviewMobileModel { Name = productBySku.Name, Id = productBySku.Id }));
                         Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                     } 
                     catch

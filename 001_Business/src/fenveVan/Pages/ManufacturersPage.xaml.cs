@@ -86,7 +86,7 @@ namespace fenveVan.Pages
 
             ManufacturerMobileModel manufacturer = (ManufacturerMobileModel)e.SelectedItem;
 
-            await Navigation.PushAsync(new ProductsPage(new Category { Name = manufacturer.Name }, 20, 0, "", Convert.ToInt32(manufacturer.Id), false, false));
+            await Navigation.PushAsync(new ProductsPage(new Category { Name = manufacturer.Name }, 20, 0, "", manufacturer.Id, false, false));
         }
 
     }

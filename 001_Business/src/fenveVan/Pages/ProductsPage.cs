@@ -217,7 +217,7 @@ namespace fenveVan.Pages
 			}
             else if (!String.IsNullOrEmpty(manufacturerId.ToString()))
             {
-                filters = WebApiServices.getFilters(new SearchModel { ManufacturerId = int.Parse(manufacturerId.ToString())});
+                filters = WebApiServices.getFilters(new SearchModel { ManufacturerId = manufacturerId});
             }
 
 			if (filters.value.Any())

@@ -49,7 +49,6 @@ namespace fenveVan.Pages
                 SelectedItem = languageList.Where(x => x.Id.ToString() == WebApiServices.getLanguageId()).FirstOrDefault(),
             };
             languagePicker.SelectedIndexChanged += (s, e) => {
-                var i = (fenveVan.Models.LanguageModel)languagePicker.SelectedItem;
                 LanguagePicker_SelectedIndexChanged(s, e, ((fenveVan.Models.LanguageModel)languagePicker.SelectedItem).Id.ToString());
             };
 

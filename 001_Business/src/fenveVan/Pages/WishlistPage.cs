@@ -84,7 +84,7 @@ namespace fenveVan.Pages
             bool toCart = false;
             foreach (var frame in framesList)
             {
-                var grid = (Grid)((Frame)frame).Content;
+                var grid = (Grid)frame.Content;
                 if (frame.IsVisible && ((CheckboxWrapper)grid.Children.Last()).IsChecked)
                 {
                     toCart = true;
@@ -118,7 +118,7 @@ namespace fenveVan.Pages
                 var check = framesList.Any(f => !((CheckboxWrapper)((Grid)f.Content).Children.Last()).IsChecked);
                 foreach (var frame in framesList)
                 {
-                    var grid = (Grid)((Frame)frame).Content;
+                    var grid = (Grid)frame.Content;
                     {
                         ((CheckboxWrapper)grid.Children.Last()).IsChecked = check;
                     }
@@ -135,11 +135,11 @@ namespace fenveVan.Pages
                 {
                     foreach (var frame in framesList)
                     {
-                        var grid = (Grid)((Frame)frame).Content;
+                        var grid = (Grid)frame.Content;
                         if (frame.IsVisible && ((CheckboxWrapper)grid.Children.Last()).IsChecked)
                         {
                             WebApiServices.deleteItemFromShoppingCart(((Label)grid.Children.ElementAt(2)).Text);
-                            ((Frame)frame).IsVisible = false;
+                            frame.IsVisible = false;
                             count--;
                         }
                     }
